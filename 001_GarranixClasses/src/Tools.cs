@@ -10,7 +10,7 @@ namespace Garranix.Classes
     /// method called ToString with no arguments would never be chosen: the compiler always prefers
     /// the instance Enum.ToString over an extension of the same signature.
     /// </summary>
-    public static class Tools
+    public static partial class Tools
     {
 
         /// <summary>

@@ -52,12 +52,6 @@ namespace Garranix.Classes {
 	}
 
 
-	internal enum LogType {
-		Info,
-		Warning,
-		Error
-	}
-
 	/// <summary>
 	/// Not_Supported (-1) marks a property the system did not report; GetBool returns it on any
 	/// read failure.
@@ -275,4 +269,29 @@ namespace Garranix.Classes {
 		public ushort wProcessorLevel;
 		public ushort wProcessorRevision;
 	};
+	/// <summary>
+	/// The Windows API functions that WindowsVersionDetection calls.
+	/// </summary>
+	internal static class SafeNativeMethods {
+		[DllImport("kernel32.dll")]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		public static extern bool GetVersionEx(ref OSVERSIONINFOEX osVersionInfo);
+
+		[DllImport("kernel32.dll")]
+		public static extern void GetNativeSystemInfo(ref SYSTEM_INFO systemInfo);
+
+		[DllImport("kernel32.dll")]
+		public static extern void GetSystemInfo(ref SYSTEM_INFO systemInfo);
+
+		[DllImport("kernel32.dll")]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		public static extern bool IsWow64Process(IntPtr hProcess, [MarshalAs(UnmanagedType.Bool)] out bool wow64Process);
+
+		[DllImport("kernel32.dll")]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		public static extern bool GetProductInfo(int osMajorVersion, int osMinorVersion, int spMajorVersion, int spMinorVersion, out ProductType returnedProductType);
+
+		[DllImport("user32.dll")]
+		public static extern int GetSystemMetrics(int index);
+	}
 }

@@ -31,6 +31,17 @@ namespace Garranix.Classes
     public class WindowsVersionDetection
     {
         /// <summary>
+        /// The VER_NT_ values of OSVERSIONINFOEX.wProductType, not the PRODUCT_ types that
+        /// GetProductInfo returns.
+        /// </summary>
+        private enum ProductType : byte
+        {
+            VerNtWorkstation = Constants.VER_NT_WORKSTATION,
+            VerNtDomainController = Constants.VER_NT_DOMAIN_CONTROLLER,
+            VerNtServer = Constants.VER_NT_SERVER
+        }
+
+        /// <summary>
         /// Set only when GetVersionEx succeeds; otherwise ServicePackString returns null.
         /// </summary>
         private string _sServicePack;

@@ -11,7 +11,7 @@ namespace Garranix.Classes
     /// <summary>
     /// Shared helpers for versions, logging databases, connection strings and server names.
     /// </summary>
-    static class Tools
+    static partial class Tools
     {
         public static string GetFileVersion(string sFileName)
         {
