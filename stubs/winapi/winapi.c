@@ -11,7 +11,9 @@
  *   GARRANIX_SERVICEPACK  service pack major[.minor], 0 for none          [1]
  *   GARRANIX_PRODUCTINFO  PRODUCT_ type that GetProductInfo returns       [0x30, Professional]
  *   GARRANIX_SERVERR2     GetSystemMetrics(SM_SERVERR2)                   [0]
- * The processor architecture and count are this machine's.
+ *   GARRANIX_ARCHITECTURE PROCESSOR_ARCHITECTURE_ value: 0 x86, 6 IA64, 9 AMD64, 12 ARM64
+ *                         [this machine's]
+ * The processor count is this machine's.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -98,9 +100,12 @@ void GetNativeSystemInfo(SYSTEM_INFO *info)
             info->wProcessorArchitecture = 9; /* AMD64 */
         else if (strcmp(name.machine, "ia64") == 0)
             info->wProcessorArchitecture = 6;
+        else if (strcmp(name.machine, "aarch64") == 0)
+            info->wProcessorArchitecture = 12; /* ARM64 */
         else if (name.machine[0] == 'i' && strstr(name.machine, "86"))
             info->wProcessorArchitecture = 0; /* INTEL */
     }
+    info->wProcessorArchitecture = (uint16_t)setting("GARRANIX_ARCHITECTURE", info->wProcessorArchitecture);
     info->dwPageSize = (uint32_t)sysconf(_SC_PAGESIZE);
     info->dwNumberOfProcessors = (uint32_t)sysconf(_SC_NPROCESSORS_ONLN);
     info->dwAllocationGranularity = 65536;
