@@ -4,9 +4,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 
-using Garranix.Crypto;
 using Garranix.Classes;
-using Garranix.Cloud;
 
 namespace Garranix.Tools
 {

@@ -639,7 +639,7 @@ namespace Garranix.Tools
                 TheLog.WriteLine("\tMsiProdName\t\t\t= {0}", softwareDetect.MsiProdName);
             if (!string.IsNullOrEmpty(softwareDetect.SearchPath))
                 TheLog.WriteLine("\tSearchPath\t\t\t= {0}", softwareDetect.SearchPath);
-            if (softwareDetect.SearchRegRoot != RegRoot.None)
+            if (softwareDetect.SearchRegRoot != SearchRegRoot.None)
                 TheLog.WriteLine("\tSearchRegRoot\t\t= {0}", softwareDetect.SearchRegRoot);
             if (!string.IsNullOrEmpty(softwareDetect.SearchRegKey))
                 TheLog.WriteLine("\tSearchRegKey\t\t= {0}", softwareDetect.SearchRegKey);

@@ -140,6 +140,66 @@ namespace Garranix.Tools
             return sb.ToString();
         }
 
+        /// <summary>
+        /// Builds the working set of packages from this manifest. The sections are shared with
+        /// this object, and every XmlPackage gets a TorladorPackage with its fields copied and
+        /// Base pointing back at it. Base of the result is this object, so saving the result writes
+        /// the manifest as it was read, not the paths the packages change while they run.
+        /// </summary>
+        /// <returns>A <see cref="TorladorPackages"/> with one <see cref="TorladorPackage"/> per package.</returns>
+        public TorladorPackages ToTorladorPackages()
+        {
+            TorladorPackages result = new TorladorPackages();
+
+            result.Configuration = Configuration;
+            result.Text = Text;
+            result.LockedFiles = LockedFiles;
+            result.Prerequisites = Prerequisites;
+            result.PasswordCheck = PasswordCheck;
+            result.DetectSoftware = DetectSoftware;
+            result.Packages = new List<TorladorPackage>();
+
+            if (Packages != null)
+            {
+                foreach (XmlPackage xmlPackage in Packages)
+                {
+                    TorladorPackage package = new TorladorPackage(result);
+
+                    package.Name = xmlPackage.Name;
+                    package.Group = xmlPackage.Group;
+                    package.ProcessAction = xmlPackage.ProcessAction;
+                    package.StartupExeName = xmlPackage.StartupExeName;
+                    package.StartupExeParams = xmlPackage.StartupExeParams;
+                    package.ConfigSourcePath = xmlPackage.ConfigSourcePath;
+                    package.PackageVersion = xmlPackage.PackageVersion;
+                    package.CopyTarget = xmlPackage.CopyTarget;
+                    package.DiskSpaceRequired = xmlPackage.DiskSpaceRequired;
+
+                    // The lists are copied, so the package never changes the lists of Base. A
+                    // package without PackageActions in the XML gets an empty list, since the
+                    // checks walk that list without a null test.
+                    package.PackageActions = xmlPackage.PackageActions != null
+                                                 ? new List<PackageAction>(xmlPackage.PackageActions)
+                                                 : new List<PackageAction>();
+                    if (xmlPackage.TooltipText != null)
+                        package.TooltipText.AddRange(xmlPackage.TooltipText);
+                    if (xmlPackage.InstallText != null)
+                        package.InstallText.AddRange(xmlPackage.InstallText);
+                    if (xmlPackage.ExitCodes != null)
+                        package.ExitCodes.AddRange(xmlPackage.ExitCodes);
+                    if (xmlPackage.DependendPackages != null)
+                        package.DependendPackages.AddRange(xmlPackage.DependendPackages);
+
+                    package.Base = xmlPackage;
+
+                    result.Packages.Add(package);
+                }
+            }
+
+            result.Base = this;
+            return result;
+        }
+
         #endregion
     }
 }

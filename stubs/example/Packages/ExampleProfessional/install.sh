@@ -1,0 +1,10 @@
+#!/bin/sh
+# Installer of "Example Professional" in the sample container (stubs/example), one of the two
+# members of the group "Edition" (checking one unchecks the other).
+# Exit code: $GARRANIX_EXAMPLE_EXIT_PROFESSIONAL, 0 when unset. The manifest maps 0 = Success,
+# 1 = Failed; any other code counts as Failed.
+code="${GARRANIX_EXAMPLE_EXIT_PROFESSIONAL:-0}"
+mkdir -p /tmp/garranix-example
+echo "ExampleProfessional cwd=$(pwd) args=$* exit=$code" >> /tmp/garranix-example/installs.log
+sleep "${GARRANIX_EXAMPLE_SLEEP:-0}"
+exit "$code"
