@@ -21,8 +21,9 @@ namespace Garranix.Tools
         private static Mutex _mutex;
 
         /// <summary>
-        /// Mono shares a named mutex only within one process, so on Linux a lock on a file in the
-        /// temp folder keeps out the other copies. The system drops the lock when the process ends.
+        /// Mono shares a named mutex only within one process, so on Linux a lock on a file of the
+        /// user in the temp folder keeps out the other copies, as the mutex does in a session. The
+        /// system drops the lock when the process ends.
         /// </summary>
         private static FileStream _lockFile;
 
@@ -89,7 +90,7 @@ namespace Garranix.Tools
 
         private static bool LockFile()
         {
-            string path = Path.Combine(Path.GetTempPath(), Program.TORLADORKey + ".lock");
+            string path = Path.Combine(Path.GetTempPath(), Program.TORLADORKey + "." + Environment.UserName + ".lock");
             _lockFile = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
             try
             {
