@@ -44,8 +44,14 @@ namespace Garranix.Tools.Tests
         {
             using (var run = new ProgramRun())
             {
-                new DirectoryInfo(run.Folder).Attributes = FileAttributes.Normal;
-                System.Diagnostics.Process.Start("chmod", "777 " + run.Folder).WaitForExit();
+                // The other user needs the run's folder and, under xvfb-run, the display's key.
+                string xauthority = System.Environment.GetEnvironmentVariable("XAUTHORITY");
+                if (!string.IsNullOrEmpty(xauthority))
+                {
+                    run.Environment["XAUTHORITY"] = Path.Combine(run.Folder, "Xauthority");
+                    File.Copy(xauthority, run.Environment["XAUTHORITY"]);
+                }
+                System.Diagnostics.Process.Start("chmod", "-R a+rwX " + run.Folder).WaitForExit();
                 run.Start(user: "nobody", mainWindow: "Error");
                 Assert.Contains("Started without elevated rights", run.Log);
                 run.Click("OK");
