@@ -433,9 +433,9 @@ namespace Garranix.Tools
 
         /// <summary>
         /// Copies the running updater to Program.TORLADORContainerDir, so that it can be started
-        /// after a reboot without its medium: the executable and its .config, the library
-        /// GarranixClasses with its .config, and libwinapistub.so where there is one. When it runs
-        /// from there already nothing is copied.
+        /// after a reboot without its medium: the files of its folder (the executable, its .config
+        /// and the libraries) and the manifest of the container, which it opens from there as its
+        /// container. When it runs from there already nothing is copied.
         /// </summary>
         /// <returns>The path of the copied executable; when the copy fails, the path of the running
         /// one, so the restart entry still points at a program.</returns>
@@ -456,29 +456,21 @@ namespace Garranix.Tools
                     return sTarget;
                 }
 
-                string sLibrary = typeof(RegistryAccess).Assembly.Location;
-                List<string> files = new List<string>
-                                         {
-                                             sExecutable,
-                                             sExecutable + ".config",
-                                             sLibrary,
-                                             sLibrary + ".config",
-                                             Path.Combine(sSourceDir, "libwinapistub.so")
-                                         };
-
                 Directory.CreateDirectory(sTargetDir);
 
-                foreach (string sFile in files)
+                foreach (string sFile in Directory.GetFiles(sSourceDir))
                 {
-                    if (!File.Exists(sFile))
-                        continue;
-
                     string sCopy = Path.Combine(sTargetDir, Path.GetFileName(sFile));
                     if (File.Exists(sCopy))
                         File.SetAttributes(sCopy, FileAttributes.Normal);
 
                     File.Copy(sFile, sCopy, true);
                     TheLog.WriteLine("\tCopied <{0}> to <{1}>", sFile, sCopy);
+                }
+
+                using (Stream settings = Program.FileContainer.OpenFile(FindSettingsXml(), FileAccess.Read))
+                {
+                    WriteStreamToFile(settings, Path.Combine(sTargetDir, Program.AppName + ".xml"));
                 }
 
                 return sTarget;

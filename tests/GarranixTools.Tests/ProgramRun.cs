@@ -113,10 +113,14 @@ namespace Garranix.Tools.Tests
             Thread.Sleep(500);
         }
 
-        /// <summary>Focuses the window named name and types text into it, then presses Return.</summary>
+        /// <summary>
+        /// Focuses the window named name, empties its focused box and types text into it, then
+        /// presses Return.
+        /// </summary>
         public void Type(string name, string text)
         {
             Xdotool("windowfocus --sync " + WaitWindow(name));
+            Xdotool("key --repeat 20 BackSpace");
             Xdotool("type --delay 30 \"" + text + "\"");
             Xdotool("key Return");
             Thread.Sleep(500);
