@@ -97,6 +97,11 @@ namespace Garranix.Tools.Tests
             return id;
         }
 
+        public void WaitClosed(string name, int seconds = 60)
+        {
+            Wait(() => FindWindow(name) == null, seconds, "window <" + name + "> to close");
+        }
+
         public string FindWindow(string name)
         {
             string found = Xdotool("search --name \"^" + name.Replace("\"", "\\\"") + "$\"");

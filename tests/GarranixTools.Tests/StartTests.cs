@@ -200,6 +200,7 @@ namespace Garranix.Tools.Tests
                     run.Click(MainWindow, 30, 25);
                     run.WaitWindow("Log File");
                     run.Click("OK");
+                    run.WaitClosed("Log File");
                     run.Click(MainWindow, 100, 90);
                     run.WaitWindow("Installed MSI products");
                     Assert.Contains("Garranix Test Product", ProgramRun.WindowNames());
