@@ -184,12 +184,17 @@ namespace Garranix.Tools.Tests
             }
         }
 
-        private static void Wait(Func<bool> condition, int seconds, string what)
+        private void Wait(Func<bool> condition, int seconds, string what)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
             while (!condition())
             {
-                Assert.True(DateTime.Now < end, "timed out waiting for " + what);
+                if (DateTime.Now > end)
+                {
+                    string log = Log;
+                    Assert.True(false, "timed out waiting for " + what + "; program exit code: " + ExitCode + "\nwindows:\n" +
+                                       WindowNames() + "\nlog:\n" + log.Substring(Math.Max(0, log.Length - 3000)));
+                }
                 Thread.Sleep(250);
             }
         }
