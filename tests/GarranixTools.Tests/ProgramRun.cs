@@ -104,7 +104,7 @@ namespace Garranix.Tools.Tests
 
         public string FindWindow(string name)
         {
-            string found = Xdotool("search --name \"^" + name.Replace("\"", "\\\"") + "$\"");
+            string found = Xdotool("search --onlyvisible --name \"^" + name.Replace("\"", "\\\"") + "$\"");
             return found.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
         }
 
