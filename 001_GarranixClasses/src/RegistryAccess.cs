@@ -37,9 +37,10 @@ namespace Garranix.Classes
 
             var bRet = GetRegistryValue(sSubKey, sName, out resultObj, bForceWow64);
             // Runs even when the read failed. A missing value yields false because
-            // Convert.ToBoolean(null) is false. A stored string other than True or False throws
-            // here, outside any try.
-            result = Convert.ToBoolean(resultObj);
+            // Convert.ToBoolean(null) is false. A stored string other than True or False, such as
+            // "1", gives false and a failed read.
+            try { result = Convert.ToBoolean(resultObj); }
+            catch (FormatException) { result = false; return false; }
 
             return bRet;
         }
@@ -144,7 +145,8 @@ namespace Garranix.Classes
             {
                 // A missing key counts as removed. DeleteSubKey throws, returning false, while the
                 // key still has subkeys.
-                if (Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sSubKey, true) == null) return true;
+                using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sSubKey, true))
+                    if (key == null) return true;
                 Microsoft.Win32.Registry.LocalMachine.DeleteSubKey(sSubKey);
                 return true;
             }

@@ -139,10 +139,9 @@ namespace Garranix.Classes
 
 			try
 			{
-                // Opens with write access, so a non-admin caller may get an exception and false
-                // even when SQL Server is installed.
-                rMicrosoftSqlServer = rMicrosoftSqlServer.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server", true);
-                return rMicrosoftSqlServer != null;
+                // Opened read-only, so a caller without administrator rights gets the same answer.
+                using (rMicrosoftSqlServer = rMicrosoftSqlServer.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server", false))
+                    return rMicrosoftSqlServer != null;
 			}
 			catch (Exception)
 			{
@@ -161,7 +160,7 @@ namespace Garranix.Classes
 			List<SqlServerInstance> instances = new List<SqlServerInstance>();
             try
             {
-                RegistryKey rInstaceNames = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server\\Instance Names\\SQL", false);
+                using RegistryKey rInstaceNames = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server\\Instance Names\\SQL", false);
                 // With no Instance Names key, rInstaceNames is null; the throw is caught and an
                 // empty list is returned.
                 string[] instanceNames = rInstaceNames.GetValueNames();
@@ -169,7 +168,7 @@ namespace Garranix.Classes
                 foreach (string instanceName in instanceNames)
                 {
                     string instanceId = rInstaceNames.GetValue(instanceName).ToString(); // MSSQL10_50.MSSQLSERVER / MSSQL.1
-                    RegistryKey rVersion = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server\\" + instanceId + @"\MSSQLServer\CurrentVersion", false);
+                    using RegistryKey rVersion = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server\\" + instanceId + @"\MSSQLServer\CurrentVersion", false);
                     string instanceVersion = "Unknown";
 					try
 					{

@@ -76,13 +76,13 @@ namespace Garranix.Classes
         public static List<DriveInfo> GetDrives()
         {
             List<DriveInfo> drives = new List<DriveInfo>();
-            ManagementClass cdromWmiClass = new ManagementClass("Win32_CDROMDrive");
-            ManagementObjectCollection instances = cdromWmiClass.GetInstances();
+            using ManagementClass cdromWmiClass = new ManagementClass("Win32_CDROMDrive");
+            using ManagementObjectCollection instances = cdromWmiClass.GetInstances();
             foreach (ManagementObject instance in instances)
             {
-                // Throws NullReferenceException if a drive reports a null Drive, Name or
-                // MediaType; the exception is not caught here.
-                drives.Add(new DriveInfo(instance["Drive"].ToString(), instance["Name"].ToString(), instance["MediaType"].ToString()));
+                // A drive without a letter, name or media type gets null for that field.
+                drives.Add(new DriveInfo(instance["Drive"]?.ToString(), instance["Name"]?.ToString(), instance["MediaType"]?.ToString()));
+                instance.Dispose();
             }
             return drives;
         }
@@ -107,16 +107,15 @@ namespace Garranix.Classes
             // Some fields can be NULL, so handle that properly
 
             List<CpuInfo> cpuInfos = new List<CpuInfo>();
-            ManagementClass cpuWmiClass = new ManagementClass("Win32_Processor");
-            ManagementClass systemsWmiClass = new ManagementClass("Win32_ComputerSystem");
-            ManagementObjectCollection cpuInstances = cpuWmiClass.GetInstances();
-            ManagementObjectCollection systemsInstances = systemsWmiClass.GetInstances();
+            using ManagementClass cpuWmiClass = new ManagementClass("Win32_Processor");
+            using ManagementClass systemsWmiClass = new ManagementClass("Win32_ComputerSystem");
+            using ManagementObjectCollection cpuInstances = cpuWmiClass.GetInstances();
+            using ManagementObjectCollection systemsInstances = systemsWmiClass.GetInstances();
             string cpuName, cpuId, cpuDeviceId, cpuSocket, cpuManufacturer;
             string sTotalPhysicalMemory = "0";
             double maxClockSpeed = 0;
             double currentClockSpeed = 0;
-            // Counts start at 1 and are not reset per processor, so a null field reuses the
-            // previous processor's value.
+            // Counts start at 1 and speeds at 0 for every processor; a null field keeps that value.
             int numberOfCores = 1;
             int numberOfLogicalProcessors = 1;
             string sCurrentClockSpeed, sMaxClockSpeed, sNumberOfCores, sNumberOfLogicalProcessors;
@@ -132,6 +131,8 @@ namespace Garranix.Classes
                 sMaxClockSpeed = SafeGet("MaxClockSpeed", managementObject.Properties); 
                 sNumberOfCores = SafeGet("NumberOfCores", managementObject.Properties);
                 sNumberOfLogicalProcessors = SafeGet("NumberOfLogicalProcessors", managementObject.Properties);
+                currentClockSpeed = maxClockSpeed = 0;
+                numberOfCores = numberOfLogicalProcessors = 1;
 
                 // Double.Parse uses the current culture; WMI gives integral strings such as
                 // "2400", so no decimal separator is involved.

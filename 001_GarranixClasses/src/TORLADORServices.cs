@@ -163,7 +163,7 @@ namespace Garranix.Classes
 
             try
             {
-                ServiceController sc = new ServiceController(sService);
+                using ServiceController sc = new ServiceController(sService);
                 // A Disabled service cannot be started, so this returns before calling Start.
                 if (GetServiceStartState(sService) == StartState.Disabled)
                 {
@@ -175,11 +175,11 @@ namespace Garranix.Classes
                 // state first.
                 WaitForServiceToStabilize(sc);
 
-                // A Paused service is started here rather than continued; the wait below still
-                // expects Running.
+                // A Paused service is continued and a Stopped one started; the wait below expects
+                // Running for both.
                 if (sc.Status.Equals(ServiceControllerStatus.Stopped) || sc.Status.Equals(ServiceControllerStatus.Paused))
                 {
-                    sc.Start();
+                    if (sc.Status.Equals(ServiceControllerStatus.Paused)) sc.Continue(); else sc.Start();
 
                     // Without bWait this reports success as soon as the request is sent.
                     bool success = (!bWait || (bWait && WaitForStatus(sc, ServiceControllerStatus.Running)));
@@ -217,7 +217,7 @@ namespace Garranix.Classes
 
             try
             {
-                ServiceController sc = new ServiceController(sService);
+                using ServiceController sc = new ServiceController(sService);
                 // A Disabled service returns false here even if it is still running.
                 if (GetServiceStartState(sService) == StartState.Disabled)
                 {
@@ -287,7 +287,7 @@ namespace Garranix.Classes
 
             try
             {
-                ServiceController sc = new ServiceController(sService);
+                using ServiceController sc = new ServiceController(sService);
 
                 return sc.Status == ServiceControllerStatus.Running;
             }
@@ -377,6 +377,8 @@ namespace Garranix.Classes
 						break;
 					}
 				}
+				foreach (ServiceController serviceController in services)
+					serviceController.Dispose();
 			}
 			catch (Win32Exception ex)
 			{
@@ -421,12 +423,11 @@ namespace Garranix.Classes
         {
             try
             {
-                ServiceController sc = new ServiceController(serviceName);
+                using ServiceController sc = new ServiceController(serviceName);
 
                 RegistryKey rLocalMachine = Registry.LocalMachine;
-                // Opening the key for write needs admin rights; without them the exception is
-                // logged and Unknown is returned.
-                RegistryKey rServices = rLocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + sc.ServiceName + @"\", true);
+                // Opened read-only, so reading the start state needs no admin rights.
+                using RegistryKey rServices = rLocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + sc.ServiceName + @"\", false);
                 
                 if (rServices != null)
                 {
@@ -453,10 +454,10 @@ namespace Garranix.Classes
         {
             try
             {
-                ServiceController sc = new ServiceController(serviceName);
+                using ServiceController sc = new ServiceController(serviceName);
 
                 RegistryKey rLocalMachine = Registry.LocalMachine;
-                RegistryKey rServices = rLocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + sc.ServiceName +  @"\", true);
+                using RegistryKey rServices = rLocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + sc.ServiceName +  @"\", true);
 
                 if (rServices != null)
                 {

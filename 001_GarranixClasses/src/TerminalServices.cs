@@ -70,12 +70,13 @@ namespace Garranix.Classes {
 
 			ObjectQuery query = new ObjectQuery("SELECT * FROM Win32_TerminalServiceSetting");
 
-			ManagementObjectSearcher qr = new ManagementObjectSearcher(ms, query);
+			using ManagementObjectSearcher qr = new ManagementObjectSearcher(ms, query);
+			using ManagementObjectCollection results = qr.Get();
 
 			// With no instances every property keeps its default: null strings, AdvBool.False and
 			// zero enum values such as LicensingType.Personal_RD_Session_Host. With several
 			// instances the last one wins.
-			foreach (ManagementObject queryObj in qr.Get()) {
+			foreach (ManagementObject queryObj in results) {
 				ActiveDesktop = queryObj.GetBool("ActiveDesktop");
 				AllowTSConnections = queryObj.GetBool("AllowTSConnections");
 				Caption = queryObj.GetString("Caption");

@@ -543,6 +543,10 @@ namespace Garranix.Classes
                     retval = "Server For Small Business Solution EM Edition";
                     break;
 
+                case WindowsEdition.SolutionEmbeddedServer:
+                    retval = "Solution Embedded Server Edition";
+                    break;
+
                 case WindowsEdition.SolutionEmbeddedServerCore:
                     retval = "Solution Embedded Server Core Edition";
                     break;
@@ -613,8 +617,7 @@ namespace Garranix.Classes
             // because Dictionary.Add throws ArgumentException on a duplicate key; a repeated line
             // would make every call fail.
             Dictionary<ProductType, WindowsEdition> tbl = new Dictionary<ProductType, WindowsEdition>();
-            // UNDEFINED is the only ProductType mapped to EditionUnknown. It does not act as a
-            // fallback for other unmapped codes.
+            // UNDEFINED is mapped to EditionUnknown, which is also the fallback for unmapped codes.
             tbl.Add(ProductType.UNDEFINED, WindowsEdition.EditionUnknown);
             tbl.Add(ProductType.ULTIMATE, WindowsEdition.Ultimate);
             tbl.Add(ProductType.HOME_BASIC, WindowsEdition.HomeBasic);
@@ -686,10 +689,9 @@ namespace Garranix.Classes
             tbl.Add(ProductType.PROFESSIONAL_E, WindowsEdition.Professional_E);
             tbl.Add(ProductType.ENTERPRISE_E, WindowsEdition.Enterprise_E);
             tbl.Add(ProductType.ULTIMATE_E, WindowsEdition.Ultimate_E);
-            // The indexer throws KeyNotFoundException for any ProductType with no entry above, for
-            // example a code cast from a number that was never added. A new ProductType therefore
-            // needs a line here, not just a member in the enum.
-            return tbl[dwReturnedProductType];
+            // A ProductType with no entry above, such as a code of a newer Windows release, gives
+            // EditionUnknown.
+            return tbl.TryGetValue(dwReturnedProductType, out WindowsEdition edition) ? edition : WindowsEdition.EditionUnknown;
         }
 
 

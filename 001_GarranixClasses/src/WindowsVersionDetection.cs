@@ -139,9 +139,9 @@ namespace Garranix.Classes
             get
             {
                 bool isWow64;
-                // The process handle is passed to IsWow64Process; the Process object is not
-                // disposed here.
-                var p = Process.GetCurrentProcess();
+                // The process handle is passed to IsWow64Process; the Process object is disposed
+                // when the property returns.
+                using var p = Process.GetCurrentProcess();
                 var processHandle = p.Handle;
 
                 try
@@ -234,10 +234,10 @@ namespace Garranix.Classes
             var result = SafeNativeMethods.GetVersionEx(ref _osVersionInfoEx);
             _sysInfo = new SYSTEM_INFO();
 
-            // This reads Environment.OSVersion again rather than _operatingSystem, so if the
-            // earlier read threw, it can throw here too and escape the constructor. The test
-            // accepts 5.1 and above, so Windows 2000 (5.0) and NT 4.0 take the GetSystemInfo path.
-            if (Environment.OSVersion.Version.Major > 5 || (Environment.OSVersion.Version.Major == 5 && Environment.OSVersion.Version.Minor >= 1))
+            // Reads _operatingSystem only when the earlier read succeeded; otherwise, as on Windows
+            // 2000, GetSystemInfo is used. The test accepts 5.1 and above, so Windows 2000 (5.0)
+            // and NT 4.0 take the GetSystemInfo path.
+            if (os && (_operatingSystem.Version.Major > 5 || (_operatingSystem.Version.Major == 5 && _operatingSystem.Version.Minor >= 1)))
             {
                 // GetNativeSystemInfo is supported only by versions of Windows starting from Windows XP
                 SafeNativeMethods.GetNativeSystemInfo(ref _sysInfo);
@@ -646,15 +646,15 @@ namespace Garranix.Classes
                 var dummySubkey =
                     Registry.LocalMachine.OpenSubKey(
                         @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Hotfix\Q246009");
-                // The hotfix key's absence is what selects the SP6a text; when the key exists, the
-                // plain text from the managed API is kept and the key is closed.
+                // The hotfix key's presence is what selects the SP6a text; without the key the
+                // plain text from the managed API is kept.
                 if (dummySubkey == null)
                 {
-                    servicePack = $"Service Pack 6a)";
+                    servicePack = $"{operatingSystem.ServicePack}";
                 }
                 else
                 {
-                    servicePack = $"{operatingSystem.ServicePack}";
+                    servicePack = $"Service Pack 6a";
                     dummySubkey.Close();
                 }
             }

@@ -37,6 +37,10 @@ namespace Garranix.Classes.Tests
             Assert.Equal(3, count);
             Assert.True(RegistryAccess.GetRegistryValue(TestKey, "Name", out string name, true));
             Assert.Equal("Garranix", name);
+            // "1" is not a stored bool: the read fails and gives false.
+            Assert.True(RegistryAccess.SetRegistryValue(TestKey, "Flag", "1"));
+            Assert.False(RegistryAccess.GetRegistryValue(TestKey, "Flag", out bool flag));
+            Assert.False(flag);
 
             Assert.True(RegistryAccess.RemoveRegistryValue(TestKey, "Count"));
             Assert.False(RegistryAccess.GetRegistryValue(TestKey, "Count", out count));

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Garranix.Classes.Tests
@@ -69,6 +70,28 @@ namespace Garranix.Classes.Tests
             var detection = Detect("6.1.7601", 1, 1);
             Assert.Equal(WindowsEdition.Enterprise, detection.WindowsEdition);
             Assert.Equal("Windows 7 SP1", detection.WindowsVersionAndSPAsString);
+
+            // A code with its own name in the table, and one newer than the table.
+            Environment.SetEnvironmentVariable("GARRANIX_PRODUCTINFO", "0x38");
+            Assert.Equal("Solution Embedded Server Edition", Detect("6.1.7601", 3, 1).WindowsEditionString);
+            Environment.SetEnvironmentVariable("GARRANIX_PRODUCTINFO", "0xAB");
+            Assert.Equal(WindowsEdition.EditionUnknown, Detect("6.1.7601", 1, 1).WindowsEdition);
+        }
+
+        [Fact]
+        public void NT_4_service_pack_6_is_6a_only_with_its_hotfix_key()
+        {
+            const string hotfix = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Hotfix\Q246009";
+            Assert.Equal(Environment.OSVersion.ServicePack, Detect("4.0.1381", 1, 6).ServicePackString);
+            Registry.LocalMachine.CreateSubKey(hotfix).Dispose();
+            try
+            {
+                Assert.Equal("Service Pack 6a", Detect("4.0.1381", 1, 6).ServicePackString);
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(hotfix, false);
+            }
         }
     }
 }
