@@ -73,7 +73,7 @@ namespace Garranix.Classes
             this._richTextBox1.ScrollBars = System.Windows.Forms.RichTextBoxScrollBars.ForcedBoth;
             this._richTextBox1.Size = new System.Drawing.Size(658, 354);
             this._richTextBox1.TabIndex = 3;
-            this._richTextBox1.Text = "richTextBox1";
+            this._richTextBox1.Text = "";
             this._richTextBox1.WordWrap = false;
             // 
             // FrmLog

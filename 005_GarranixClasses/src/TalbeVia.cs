@@ -56,8 +56,8 @@ namespace Garranix.Classes
         public TalbeVia(string sLogProdName, string sLogProdVersion, string sLogFile, bool bLogOverwrite, bool bKeepLogOpen, bool dummy)
         {
             _logTraceListener = new LogTraceListener(this);
-            // The listener is added before the file is opened and stays registered even if
-            // InitializeLog disables logging.
+            // The listener is added before the file is opened and stays registered until Dispose,
+            // even if InitializeLog disables logging or the log is closed after each write.
             Trace.Listeners.Add(_logTraceListener);;
             _logProdName = sLogProdName;
             _keepLogOpen = bKeepLogOpen;
@@ -79,6 +79,7 @@ namespace Garranix.Classes
         /// <summary>Implements the IDisposable interface. Closes the logfile.</summary>
         public void Dispose()
         {
+            Trace.Listeners.Remove(_logTraceListener);
             CloseLog();
         }
 
@@ -258,9 +259,6 @@ namespace Garranix.Classes
             {
                 if ((_logOpened) && (_logFileWriter != null))
                 {
-                    // The trace listener is removed here and nothing in this class adds it back.
-                    Trace.Listeners.Remove(_logTraceListener);
-
                     _logFileWriter.WriteLine();
                     _logFileWriter.WriteLine("-------------------------------------------------------");
                     _logFileWriter.Close();

@@ -18,11 +18,11 @@ namespace Garranix.Classes
 
         public TraceLine(string sLine)
         {
-            // Only the first character is parsed, so LogType values must stay within 0-9 and sLine
-            // must not be empty.
-            char cLogType = sLine[0];
-            Message = sLine.Substring(1);
-            LogType = (LogType)Int32.Parse("" + cLogType);
+            // Only the first character is parsed, so LogType values must stay within 0-9. A line
+            // that does not start with a digit, such as one traced by other code, is Info as it is.
+            bool bTyped = !string.IsNullOrEmpty(sLine) && char.IsDigit(sLine[0]);
+            Message = bTyped ? sLine.Substring(1) : sLine;
+            LogType = bTyped ? (LogType)Int32.Parse("" + sLine[0]) : LogType.Info;
         }
 
         public TraceLine(LogType logType, string sMessage)

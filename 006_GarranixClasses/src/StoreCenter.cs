@@ -19,13 +19,13 @@ namespace Garranix.Classes
             string sQuery = "select sysval from wwwsysstatus where sysid = 10";
             string sSqlConn = GetConnectionString("OSCdb");
             // Testing first means an unreachable server yields null instead of an exception from
-            // Open.
+            // Open; a failed query or a missing row yields null too.
             if (SqlServerAccess.TestConnection(sSqlConn))
             {
-                SqlConnection oConn = new SqlConnection(sSqlConn);
+                using SqlConnection oConn = new SqlConnection(sSqlConn);
                 oConn.Open();
                 string sValue = SqlServerAccess.RunQuery(oConn, sQuery);
-                return sValue.Trim();
+                return sValue?.Trim();
             }
             return null;
         }

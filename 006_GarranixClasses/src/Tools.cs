@@ -101,7 +101,7 @@ namespace Garranix.Classes
             }
             if (
                 server == lowercaseMachine ||
-                server.Contains("local") ||
+                server == "localhost" || server == "(local)" ||
                 server == "." ||
                 server == "127.0.0.1"
             )

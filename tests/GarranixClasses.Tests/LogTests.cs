@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace Garranix.Classes.Tests
@@ -17,13 +20,15 @@ namespace Garranix.Classes.Tests
             {
                 TheLog.WriteLine(LogType.Warning, "Disk {0} low\nsecond line", "C:");
                 TheLog.WriteLine("literal {braces}");
+                Trace.WriteLine("traced by other code");
                 string[] lines = log.ReadLogFile(file);
 
                 Assert.StartsWith("------- Test 1.2 on ", lines[0]);
                 Assert.Matches(@"^\d\d:\d\d:\d\d Warning    Disk C: low$", lines[1]);
                 Assert.Equal(new string(' ', 20) + "second line", lines[2]);
                 Assert.Matches(@"^\d\d:\d\d:\d\d Info       literal \{braces\}$", lines[3]);
-                Assert.Equal(4, lines.Length);
+                Assert.Matches(@"^\d\d:\d\d:\d\d Info       traced by other code$", lines[4]);
+                Assert.Equal(5, lines.Length);
             }
             // Closing removes the listener and ends the file with the separator line.
             TheLog.WriteLine("after close");
@@ -39,7 +44,7 @@ namespace Garranix.Classes.Tests
             using (var log = new TalbeVia("", "", file, true, false, false))
             {
                 Assert.True(log.WriteLine(LogType.Error, "first"));
-                Assert.True(log.WriteLine("second"));
+                TheLog.WriteLine("second");
                 string[] lines = log.ReadLogFile(file);
                 // Without product name and version there is no header, only the separator of the
                 // first close.
@@ -47,8 +52,16 @@ namespace Garranix.Classes.Tests
                 Assert.StartsWith("-----", lines[0]);
                 Assert.Contains("Error", lines[1]);
                 Assert.StartsWith("-----", lines[2]);
+                Assert.Contains("second", lines[3]);
             }
             File.Delete(file);
+        }
+
+        [Fact]
+        public void The_log_window_shows_the_log_lines_alone()
+        {
+            using (var form = new FrmLog(new[] { "first", "second" }))
+                Assert.StartsWith("first", form.Controls.OfType<RichTextBox>().Single().Text);
         }
 
         [Fact]

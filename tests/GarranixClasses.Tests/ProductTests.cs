@@ -84,7 +84,9 @@ namespace Garranix.Classes.Tests
             Assert.True(Tools.IsServerLocal(@".\SQLEXPRESS"));
             Assert.True(Tools.IsServerLocal("(local)"));
             Assert.True(Tools.IsServerLocal("127.0.0.1"));
+            Assert.True(Tools.IsServerLocal("localhost"));
             Assert.False(Tools.IsServerLocal(@"OFFICE\LORROLIO"));
+            Assert.False(Tools.IsServerLocal(@"SHOPLOCAL02\LORROLIO"));
         }
 
         [Fact]

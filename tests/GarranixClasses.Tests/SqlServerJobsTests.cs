@@ -108,6 +108,15 @@ namespace Garranix.Classes.Tests
             var database = SqlServerAccess.GetDatabase(ConnectionString("master"), "OSTdb");
             var expected = new Dictionary<string, string> { { "StoreId", "1" }, { "OESIVersion", "2.3" }, { "Country", "ZA" } };
             Assert.Equal(expected, database.OESI_Param);
+
+            // A repeated name gives no parameters and leaves the shared connection usable.
+            using (var connection = Open("OSTdb"))
+            {
+                SqlServerAccess.RunQuery(connection, "insert into OESI_Param values ('Country', 'NL')");
+                try { Assert.Empty(database.OESI_Param); }
+                finally { SqlServerAccess.RunQuery(connection, "delete from OESI_Param where ParamValue = 'NL'"); }
+            }
+            Assert.Equal(expected, database.OESI_Param);
         }
 
         [Fact]

@@ -107,8 +107,9 @@ namespace Garranix.Tools
             try
             {
                 var sqlGetOesiParam = new SqlCommand("USE [" + db.Replace("]", "]]") + "]; select * from OESI_Param", sqlConn);
-                // The reader must be closed before another command runs on the same connection.
-                var reader = sqlGetOesiParam.ExecuteReader();
+                // The reader must be closed before another command runs on the same connection, also
+                // when the loop throws.
+                using var reader = sqlGetOesiParam.ExecuteReader();
                 var items = new Dictionary<string, string>();
                 while (reader.Read())
                 {
