@@ -505,7 +505,7 @@ namespace Garranix.Tools
             bool validatedUserPasswordCombo;
             do
             {
-                var enterUserPasswordForm = new EnterUserPasswordDialog(defaultUsername, defaultPassword, defaultDomain);
+                using var enterUserPasswordForm = new EnterUserPasswordDialog(defaultUsername, defaultPassword, defaultDomain);
                 enterUserPasswordForm.SetTranslations(CurrentLanguage.EnterPasswordDialog, CurrentLanguage.Login, 
                                                     CurrentLanguage.UserName, CurrentLanguage.Password, 
                                                     CurrentLanguage.Ok, CurrentLanguage.Cancel);

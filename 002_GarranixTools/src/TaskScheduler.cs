@@ -24,7 +24,8 @@ namespace Garranix.Tools
 			if (File.Exists(xmlFile))
 				Utils.FileDelete(xmlFile);
 
-			File.WriteAllText(xmlFile, BuildAdminLogonTaskXml(sExecutable));
+			// UTF-16, the encoding that the definition's header declares.
+			File.WriteAllText(xmlFile, BuildAdminLogonTaskXml(sExecutable), System.Text.Encoding.Unicode);
 
 			cmdArgs = cmdArgs + " /XML \"" + xmlFile + "\"";
 			// Quotes are removed because the name sits inside double quotes on the command line,

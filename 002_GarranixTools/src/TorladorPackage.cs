@@ -307,6 +307,9 @@ namespace Garranix.Tools
 			catch (Exception ex)
 			{
 				TheLog.WriteLine ( "   ERROR: The installation/update of <{0}> failed!: {1}", Name, ex.Message );
+				PackageStatus &= ~PackageStatus.Start;
+				PackageStatus |= PackageStatus.Failed;
+				TheCheckBox.Status = PackageStatus;
 			}
 			finally
 			{

@@ -68,15 +68,17 @@ namespace Garranix.Tools
             try
             {
                 XmlSerializer oSerializer = new XmlSerializer(typeof(XmlPackages));
-                using (Stream writer = File.OpenWrite(sFile))
+                using (Stream writer = File.Create(sFile))
                 {
-                    // Writes Base, not this object. OpenWrite does not truncate, so a shorter
-                    // output can leave old bytes at the end of an existing file.
+                    // Writes Base, not this object. Create truncates an existing file.
                     oSerializer.Serialize(writer, this.Base);
                 }
             }
-            catch (InvalidOperationException)
-            { }
+            catch (InvalidOperationException ex)
+            {
+                TheLog.WriteLine(LogType.Error, ex.Message);
+                throw;
+            }
         }
 
         public bool CheckPassword()
@@ -738,6 +740,7 @@ namespace Garranix.Tools
             }
             int nTop = 16;
             int nPackage = 1;
+            int nLeft = nWidth;
             foreach (TorladorPackage p in this.Packages)
             {
                 // Exits the whole process when the visible packages no longer fit the grid. Hidden
@@ -752,9 +755,9 @@ namespace Garranix.Tools
                 if (nPackage > nCols * nMaxY)
                 {
                     nCols++;
-                    // Moves the X offset right when a column fills up. Note that nWidth is reused
-                    // here as the X position of the column.
-                    nWidth = (nCols * nWidth) + CONST_X_PADDING;
+                    // Moves the X offset right when a column fills up: one margin and one checkbox
+                    // width per column. Note that nWidth is reused here as the X position of the column.
+                    nWidth = (nCols * nLeft) + (nCols - 1) * CONST_X_PADDING;
                     nTop = 16;
                 }
                 var point = new System.Drawing.Point(nWidth, nTop);

@@ -48,9 +48,9 @@ namespace Garranix.Tools
         {
             sFilePath = Utils.FixSlashes(sFilePath);
 
-            // Any listed path that starts with the given text counts. A directory therefore exists
-            // only if some file under it is listed.
-            return _files.Any(line => line.StartsWith(sFilePath));
+            // Any listed path under the given folder counts. A directory therefore exists only if
+            // some file under it is listed.
+            return _files.Any(line => line.StartsWith(Utils.EndWithSlash(sFilePath)));
         }
 
         public long GetFileSize(string sFilePath)
@@ -59,10 +59,10 @@ namespace Garranix.Tools
 
             // The size takes its own request. Any other scheme reports 0.
             if (_webUrl.ToUpper().StartsWith("HTTP://"))
-                return Utils.GetWebFileSize(_webUrl + @"\" + sFilePath);
+                return Utils.GetWebFileSize(Utils.FixSlashes(_webUrl + sFilePath));
 
             if (_webUrl.ToUpper().StartsWith("FTP://"))
-                return Utils.GetFtpFileSize(_webUrl + @"\" + sFilePath);
+                return Utils.GetFtpFileSize(Utils.FixSlashes(_webUrl + sFilePath));
 
             return 0;
         }
@@ -72,7 +72,7 @@ namespace Garranix.Tools
             sFilePath = Utils.FixSlashes(sFilePath);
 
             // The whole file is downloaded into memory before the stream is returned.
-            byte[] data = _client.DownloadData(_webUrl + @"\" + sFilePath);
+            byte[] data = _client.DownloadData(Utils.FixSlashes(_webUrl + sFilePath));
 
             return new MemoryStream(data);
         }

@@ -88,6 +88,9 @@ namespace Garranix.Tools.Tests
                 string url = "http://127.0.0.1:" + FreePort() + "/example/";
                 listener.Prefixes.Add(url);
                 listener.Start();
+                // A package found by its folder alone, whose folder name only starts the same.
+                run.EditManifest(manifest => run.Package(manifest, "Example Professional").Element("StartupExeName").Remove());
+                Directory.Move(Path.Combine(run.Container, "Packages", "ExampleProfessional"), Path.Combine(run.Container, "Packages", "ExampleProfessionalOld"));
                 File.WriteAllLines(Path.Combine(run.Container, "directory.txt"),
                     Directory.GetFiles(run.Container, "*", SearchOption.AllDirectories).Select(f => f.Substring(run.Container.Length + 1)));
                 new Thread(() => Serve(listener, run.Container)) { IsBackground = true }.Start();
@@ -96,6 +99,7 @@ namespace Garranix.Tools.Tests
                 run.WaitLog("Showing the main dialog");
                 Assert.DoesNotContain("Failed to start", run.Log);
                 Assert.NotNull(run.FindWindow("Example Professional"));
+                Assert.Contains("Install/Update of package <Example Professional> not found in container.", run.Log);
             }
         }
 
@@ -245,7 +249,7 @@ namespace Garranix.Tools.Tests
                 try { context = listener.GetContext(); }
                 catch (HttpListenerException) { return; }
                 catch (ObjectDisposedException) { return; }
-                string relative = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).Substring("/example/".Length).Replace('\\', '/').TrimStart('/');
+                string relative = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).Substring("/example/".Length);
                 string file = Path.Combine(folder, relative);
                 if (File.Exists(file))
                 {

@@ -88,6 +88,21 @@ namespace Garranix.Tools.Tests
         }
 
         [Fact]
+        public void An_error_while_installing_fails_the_package()
+        {
+            using (var run = new ProgramRun())
+            {
+                run.EditManifest(manifest => run.Package(manifest, "Example Standard").Element("StartupExeName").Remove());
+                run.Start();
+                StartUpdate(run);
+                run.WaitLog("Messagebox: Installing the example packages failed!");
+
+                Assert.Equal(new[] { "ExampleTool", "ExamplePlugin" }, Installs());
+                Assert.Contains("ERROR: The installation/update of <Example Standard> failed!", run.Log);
+            }
+        }
+
+        [Fact]
         public void A_prerequisite_in_the_system_folder_is_found_and_extracted_to_run()
         {
             // Mono cannot start the extracted copy by its Windows path C:\LORROLIO\TORLADOR\Temp\.
