@@ -39,8 +39,15 @@ namespace Garranix.Classes
             // Runs even when the read failed. A missing value yields false because
             // Convert.ToBoolean(null) is false. A stored string other than True or False, such as
             // "1", gives false and a failed read.
-            try { result = Convert.ToBoolean(resultObj); }
-            catch (FormatException) { result = false; return false; }
+            try
+            {
+                result = Convert.ToBoolean(resultObj);
+            }
+            catch (FormatException)
+            {
+                result = false;
+                return false;
+            }
 
             return bRet;
         }

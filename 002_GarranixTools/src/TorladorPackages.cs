@@ -756,7 +756,8 @@ namespace Garranix.Tools
                 {
                     nCols++;
                     // Moves the X offset right when a column fills up: one margin and one checkbox
-                    // width per column. Note that nWidth is reused here as the X position of the column.
+                    // width per column. Note that nWidth is reused here as the X position of the
+                    // column.
                     nWidth = (nCols * nLeft) + (nCols - 1) * CONST_X_PADDING;
                     nTop = 16;
                 }
