@@ -25,7 +25,7 @@ namespace Garranix.Tools
 
         /// <summary>
         /// Opens the file container named by the -container switch: an http(s) or ftp URL gives a
-        /// WebContainer, a .zip or .exe file a DrareNorContainer and a folder a DirectoryContainer.
+        /// WebContainer, a .zip or .exe file a ZipContainer and a folder a DirectoryContainer.
         /// Without the switch the folder of the executable is the container.
         /// </summary>
         /// <param name="arguments">The parsed command line.</param>
@@ -68,7 +68,7 @@ namespace Garranix.Tools
                 TheLog.WriteLine("Loading zip container <{0}>", sPath);
 
                 // An exe carries the zip after its own code; a plain zip has no stub.
-                return new DrareNorContainer(sPath, ZipStubSize(sPath));
+                return new ZipContainer(sPath, ZipStubSize(sPath));
             }
 
             if (Directory.Exists(sPath))

@@ -8,19 +8,19 @@ using Garranix.Classes;
 namespace Garranix.Tools
 {
     /// <summary>
-    /// File source backed by a DrareNor. FileExists, GetFileSize and OpenFile query the archive.
+    /// File source backed by a ZipReader. FileExists, GetFileSize and OpenFile query the archive.
     /// DirectoryExists and GetFiles use a list of entry names cached here.
     /// </summary>
-    public class DrareNorContainer : IFileContainer
+    public class ZipContainer : IFileContainer
     {
         readonly string _sourceContainer;
-        readonly DrareNor _zip;
+        readonly ZipReader _zip;
         readonly List<string> _files;
 
-        public DrareNorContainer(string sourceContainer, long nStubSize=0)
+        public ZipContainer(string sourceContainer, long nStubSize=0)
         {
             _sourceContainer = sourceContainer;
-            _zip = new DrareNor(_sourceContainer, nStubSize);
+            _zip = new ZipReader(_sourceContainer, nStubSize);
 
             // Cache the zip's file list
             IEnumerable<string> files = _zip.GetFiles();
