@@ -24,8 +24,7 @@ namespace Garranix.Classes
             {
                 // Malformed XML makes Deserialize throw; callers catch and log this.
                 var serializer = new XmlSerializer(typeof(Configuration));
-                var configuration = (Configuration)serializer.Deserialize(fs);
-                return configuration;
+                return (Configuration)serializer.Deserialize(fs);
             }
         }
     }

@@ -12,23 +12,23 @@ namespace Garranix.Classes
     public class FrmLog : System.Windows.Forms.Form
     {
         private System.Windows.Forms.Button _btnOk;
-        private System.Windows.Forms.RichTextBox _richTextBox1;
+        private System.Windows.Forms.RichTextBox _rtbLog;
         private System.ComponentModel.Container components;
 
         public FrmLog(string[] sLogText)
         {
             InitializeComponent();
-            foreach (string t in sLogText)
+            foreach (string sLine in sLogText)
             {
                 // SelectionColor applies to the text appended next, so it is reset for every line
                 // before the checks.
-                _richTextBox1.SelectionColor = Color.Black;
-                if (t.ToLower().Contains("error")) _richTextBox1.SelectionColor = Color.Red;
+                _rtbLog.SelectionColor = Color.Black;
+                if (sLine.ToLower().Contains("error")) _rtbLog.SelectionColor = Color.Red;
                 // This check runs after the error check, so a line containing both words ends up
                 // orange.
-                if (t.ToLower().Contains("warning")) _richTextBox1.SelectionColor = Color.DarkOrange;
+                if (sLine.ToLower().Contains("warning")) _rtbLog.SelectionColor = Color.DarkOrange;
 
-                _richTextBox1.AppendText(t + "\r\n");
+                _rtbLog.AppendText(sLine + "\r\n");
             }
         }
 
@@ -47,7 +47,7 @@ namespace Garranix.Classes
         private void InitializeComponent()
         {
             this._btnOk = new System.Windows.Forms.Button();
-            this._richTextBox1 = new System.Windows.Forms.RichTextBox();
+            this._rtbLog = new System.Windows.Forms.RichTextBox();
             this.SuspendLayout();
             // 
             // _btnOk
@@ -60,21 +60,21 @@ namespace Garranix.Classes
             this._btnOk.TabIndex = 0;
             this._btnOk.Text = "OK";
             // 
-            // _richTextBox1
+            // _rtbLog
             // 
-            this._richTextBox1.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+            this._rtbLog.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
             | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this._richTextBox1.BackColor = System.Drawing.Color.White;
-            this._richTextBox1.Font = new System.Drawing.Font("Courier New", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-            this._richTextBox1.Location = new System.Drawing.Point(8, 12);
-            this._richTextBox1.Name = "_richTextBox1";
-            this._richTextBox1.ReadOnly = true;
-            this._richTextBox1.ScrollBars = System.Windows.Forms.RichTextBoxScrollBars.ForcedBoth;
-            this._richTextBox1.Size = new System.Drawing.Size(658, 354);
-            this._richTextBox1.TabIndex = 3;
-            this._richTextBox1.Text = "";
-            this._richTextBox1.WordWrap = false;
+            this._rtbLog.BackColor = System.Drawing.Color.White;
+            this._rtbLog.Font = new System.Drawing.Font("Courier New", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+            this._rtbLog.Location = new System.Drawing.Point(8, 12);
+            this._rtbLog.Name = "_rtbLog";
+            this._rtbLog.ReadOnly = true;
+            this._rtbLog.ScrollBars = System.Windows.Forms.RichTextBoxScrollBars.ForcedBoth;
+            this._rtbLog.Size = new System.Drawing.Size(658, 354);
+            this._rtbLog.TabIndex = 3;
+            this._rtbLog.Text = "";
+            this._rtbLog.WordWrap = false;
             // 
             // FrmLog
             // 
@@ -83,7 +83,7 @@ namespace Garranix.Classes
             this.BackColor = System.Drawing.Color.White;
             this.ClientSize = new System.Drawing.Size(674, 416);
             this.ControlBox = false;
-            this.Controls.Add(this._richTextBox1);
+            this.Controls.Add(this._rtbLog);
             this.Controls.Add(this._btnOk);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
             this.Name = "FrmLog";
@@ -100,10 +100,10 @@ namespace Garranix.Classes
 
         private void frmLog_Activated(object sender, System.EventArgs e)
         {
-            _richTextBox1.Focus();
-            _richTextBox1.SelectionLength = 0;
+            _rtbLog.Focus();
+            _rtbLog.SelectionLength = 0;
             // Puts the caret at the end of the text with no selection.
-            _richTextBox1.SelectionStart = _richTextBox1.TextLength + 1;
+            _rtbLog.SelectionStart = _rtbLog.TextLength + 1;
         }
     }
 }

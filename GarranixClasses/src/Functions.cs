@@ -5,8 +5,7 @@ namespace Garranix.Classes {
 	public static class Functions {
 		public static string GetString(this ManagementObject queryObj, string key) {
 			try {
-				object buffer = queryObj[key];
-				return (string)buffer;
+				return (string)queryObj[key];
 			} catch (Exception) {
 				return "NOTDEFINED";
 			}
@@ -14,18 +13,16 @@ namespace Garranix.Classes {
 
 		public static int GetInt(this ManagementObject queryObj, string key) {
 			try {
-				object buffer = queryObj[key];
 				// The boxed value must be exactly uint; null, another type or a missing property
 				// throws, giving -1.
-				return (int)(uint)buffer;
+				return (int)(uint)queryObj[key];
 			} catch (Exception) {
 				return -1;
 			}
 		}
 		public static AdvBool GetBool(this ManagementObject queryObj, string key) {
 			try {
-				object buffer = queryObj[key];
-				return (AdvBool)(int)(uint)buffer;
+				return (AdvBool)(int)(uint)queryObj[key];
 			} catch (Exception) {
 				return AdvBool.Not_Supported;
 			}

@@ -8,7 +8,7 @@ namespace Garranix.Classes
     /// </summary>
     public class LogTraceListener : TraceListener
     {
-        private TalbeVia TheLog;
+        private TalbeVia _log;
 
         public LogTraceListener()
         {
@@ -17,7 +17,7 @@ namespace Garranix.Classes
         }
         public LogTraceListener(TalbeVia theLog)
         {
-            TheLog = theLog;
+            _log = theLog;
         }
 
         public override void Write(string sLine)
@@ -25,13 +25,13 @@ namespace Garranix.Classes
             TraceLine line = new TraceLine(sLine);
             // Passed without arguments, so braces in the traced message are not treated as a
             // format.
-            TheLog.WriteLine(line.LogType, line.Message);
+            _log.WriteLine(line.LogType, line.Message);
         }
 
         public override void WriteLine(string sLine)
         {
             TraceLine line = new TraceLine(sLine);
-            TheLog.WriteLine(line.LogType, line.Message);
+            _log.WriteLine(line.LogType, line.Message);
         }
     }
 }

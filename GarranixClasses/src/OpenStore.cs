@@ -35,9 +35,7 @@ namespace Garranix.Classes
         public static bool IsInstalled()
         {
             string appPath = @"c:\OpenStore\Framework\OpenStorePos.exe";
-            bool bInstalled = File.Exists(appPath);
-
-            return bInstalled;
+            return File.Exists(appPath);
         }
 
         /// <summary>
@@ -64,16 +62,15 @@ namespace Garranix.Classes
         {
             try
             {
-                var parms = ODBCEntries.GetEntry("OpenStore", true);
-                if (parms == null)
+                var entry = ODBCEntries.GetEntry("OpenStore", true);
+                if (entry == null)
                 {
                     // No ODBC entry means no server and, through IsTerminal, not a terminal.
                     return null;
                 }
                 // A missing or non-string Server value becomes an empty string; the result is
                 // always lowercase.
-                string server = (parms.Parameters["Server"].Value as string ?? "").ToLower();
-                return server;
+                return (entry.Parameters["Server"].Value as string ?? "").ToLower();
             }
             catch (Exception ex)
             {

@@ -74,7 +74,7 @@ namespace Garranix.Classes
             return bRet;
         }
 
-        private static bool GetRegistryValue(string sSubKey, string sName, out object result, bool isWow64)
+        private static bool GetRegistryValue(string sSubKey, string sName, out object result, bool bForceWow64)
         {
             result = null;
 
@@ -84,7 +84,7 @@ namespace Garranix.Classes
 
                 // true reads the 32-bit view. false uses the view that matches the running
                 // process.
-                if (isWow64)
+                if (bForceWow64)
                     localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 else
                     localKey = Microsoft.Win32.Registry.LocalMachine;

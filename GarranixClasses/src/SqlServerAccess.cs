@@ -32,17 +32,17 @@ namespace Garranix.Classes
         
         public static bool TestConnection(string sql2008ConnString)
         {
-            var sqlConn_SQL2008 = new SqlConnection(sql2008ConnString);
-            return sqlConn_SQL2008.CanOpenSQLConnection();
+            var sqlConn = new SqlConnection(sql2008ConnString);
+            return sqlConn.CanOpenSQLConnection();
         }
 
 
         public static LORROLIODatabase GetDatabase(string sqlConnString, string sDatabase)
         {
             // The connection is left open and handed to the returned LORROLIODatabase.
-            var sqlConn_SQL2008 = new SqlConnection(sqlConnString);
-            sqlConn_SQL2008.Open();
-            return new LORROLIODatabase(sDatabase, sqlConn_SQL2008);
+            var sqlConn = new SqlConnection(sqlConnString);
+            sqlConn.Open();
+            return new LORROLIODatabase(sDatabase, sqlConn);
         }
 
         public static List<LORROLIODatabase> GetDatabases(string sqlConnString)
@@ -50,30 +50,30 @@ namespace Garranix.Classes
             var list = new List<LORROLIODatabase>();
             try
             {
-                var sqlConn_SQL2008 = new SqlConnection(sqlConnString);
-                sqlConn_SQL2008.Open();
-                var databases = ListDatabases(sqlConn_SQL2008);
+                var sqlConn = new SqlConnection(sqlConnString);
+                sqlConn.Open();
+                var databases = ListDatabases(sqlConn);
                 // Names from ListDatabases are lowercase, so these checks ignore the server's
                 // casing; databases are added in this fixed order.
                 if (databases.Contains("ostdb"))
                 {
-                    list.Add(new LORROLIODatabase("OSTdb", sqlConn_SQL2008));
+                    list.Add(new LORROLIODatabase("OSTdb", sqlConn));
                 }
                 if (databases.Contains("oscdb"))
                 {
-                    list.Add(new LORROLIODatabase("OSCdb", sqlConn_SQL2008));
+                    list.Add(new LORROLIODatabase("OSCdb", sqlConn));
                 }
                 if (databases.Contains("storelogix"))
                 {
-                    list.Add(new LORROLIODatabase("Storelogix", sqlConn_SQL2008));
+                    list.Add(new LORROLIODatabase("Storelogix", sqlConn));
                 }
                 if (databases.Contains("winwa"))
                 {
-                    list.Add(new LORROLIODatabase("WinWa", sqlConn_SQL2008));
+                    list.Add(new LORROLIODatabase("WinWa", sqlConn));
                 }
                 // The constructors have already read what they need, so the shared connection is
                 // closed here.
-                sqlConn_SQL2008.Close();
+                sqlConn.Close();
             } 
             catch (Exception ex)
             {
@@ -123,9 +123,9 @@ namespace Garranix.Classes
             TheLog.WriteLine("Checking for open connections to " + sDatabase);
             try
             {
-                var sqlLastOESI = new SqlCommand("select count(SPId) from MASTER..SysProcesses WHERE DBId = DB_ID(@dbname);", sqlConn);
-                sqlLastOESI.Parameters.Add(new SqlParameter("@dbname", sDatabase));
-                int iCount = (int)sqlLastOESI.ExecuteScalar();
+                var sqlCountConnections = new SqlCommand("select count(SPId) from MASTER..SysProcesses WHERE DBId = DB_ID(@dbname);", sqlConn);
+                sqlCountConnections.Parameters.Add(new SqlParameter("@dbname", sDatabase));
+                int iCount = (int)sqlCountConnections.ExecuteScalar();
                 TheLog.WriteLine(iCount + " connections open to " + sDatabase);
                 return iCount;
             }

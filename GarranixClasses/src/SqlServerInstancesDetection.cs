@@ -135,12 +135,10 @@ namespace Garranix.Classes
     {
         public static bool IsSqlServerInstalled()
         {
-			RegistryKey rMicrosoftSqlServer = Registry.LocalMachine;
-
 			try
 			{
                 // Opened read-only, so a caller without administrator rights gets the same answer.
-                using (rMicrosoftSqlServer = rMicrosoftSqlServer.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server", false))
+                using (RegistryKey rMicrosoftSqlServer = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server", false))
                     return rMicrosoftSqlServer != null;
 			}
 			catch (Exception)
@@ -160,14 +158,14 @@ namespace Garranix.Classes
 			List<SqlServerInstance> instances = new List<SqlServerInstance>();
             try
             {
-                using RegistryKey rInstaceNames = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server\\Instance Names\\SQL", false);
-                // With no Instance Names key, rInstaceNames is null; the throw is caught and an
+                using RegistryKey rInstanceNames = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server\\Instance Names\\SQL", false);
+                // With no Instance Names key, rInstanceNames is null; the throw is caught and an
                 // empty list is returned.
-                string[] instanceNames = rInstaceNames.GetValueNames();
+                string[] instanceNames = rInstanceNames.GetValueNames();
 
                 foreach (string instanceName in instanceNames)
                 {
-                    string instanceId = rInstaceNames.GetValue(instanceName).ToString(); // MSSQL10_50.MSSQLSERVER / MSSQL.1
+                    string instanceId = rInstanceNames.GetValue(instanceName).ToString(); // MSSQL10_50.MSSQLSERVER / MSSQL.1
                     using RegistryKey rVersion = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Microsoft SQL Server\\" + instanceId + @"\MSSQLServer\CurrentVersion", false);
                     string instanceVersion = "Unknown";
 					try
@@ -219,12 +217,12 @@ namespace Garranix.Classes
                     TORLADORServices.StartSQL2K8Service(sInstance, true);
                 }
 
-                string sTemp = sServer;
+                string sDataSource = sServer;
                 if (!string.IsNullOrEmpty(sInstance))
-                    sTemp = sTemp + @"\" + sInstance;
+                    sDataSource = sDataSource + @"\" + sInstance;
 
                 SqlConnectionStringBuilder connectionBuilder = new SqlConnectionStringBuilder();
-                connectionBuilder.DataSource = sTemp;
+                connectionBuilder.DataSource = sDataSource;
                 connectionBuilder.InitialCatalog = "master";
                 // SQL authentication is used only when both user and password are given; otherwise
                 // Windows authentication is used.

@@ -46,9 +46,7 @@ namespace Garranix.Classes
         public static bool IsInstalled()
         {
             // The presence of web.config is the only install check; the database is not contacted.
-            bool bInstalled = File.Exists(@"C:\Inetpub\wwwroot\OSC_Web\web.config");
-
-            return bInstalled;
+            return File.Exists(@"C:\Inetpub\wwwroot\OSC_Web\web.config");
         }
 
         public static string GetConnectionString(string database)
@@ -97,8 +95,7 @@ namespace Garranix.Classes
                 var dicParams = Tools.SplitConnectionString(dbconnection);
                 if (dicParams.ContainsKey("data source"))
                 {
-                    var server = dicParams["data source"];
-                    return server;
+                    return dicParams["data source"];
                 }
             }
             catch (Exception ex)
@@ -133,9 +130,7 @@ namespace Garranix.Classes
             // Only the first connectionStrings entry is used, whatever its name.
             foreach (var connection in configuration.ConnectionStrings)
             {
-                string connectionName = connection.Name;
-                string connString = connection.ConnectionString;
-                return connString;
+                return connection.ConnectionString;
             }
             return null;
         }

@@ -47,9 +47,7 @@ namespace Garranix.Classes
                 appPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
             }
             appPath = Path.Combine(appPath, "LORROLIO\\Storelogix\\Storelogix.exe");
-            bool bInstalled = File.Exists(appPath);
-
-            return bInstalled;
+            return File.Exists(appPath);
         }
 
         public static string GetConnectionString()
@@ -88,12 +86,7 @@ namespace Garranix.Classes
             {
                 // The setting holds a bare server name, not a connection string, so it is returned
                 // as is and its case is kept.
-                var dbconnection = GetDatabaseConnectionFromAppConfig(storeLogixPath);
-                if (dbconnection == null)
-                {
-                    return null;
-                }
-                return dbconnection;
+                return GetServerNameFromAppConfig(storeLogixPath);
             }
             catch (Exception ex)
             {
@@ -102,7 +95,7 @@ namespace Garranix.Classes
             }
         }
 
-        private static string GetDatabaseConnectionFromAppConfig(string sAppConfigFile)
+        private static string GetServerNameFromAppConfig(string sAppConfigFile)
         {
             var configuration = Configuration.Load(sAppConfigFile);
             foreach (var setting in configuration.AppSettings)

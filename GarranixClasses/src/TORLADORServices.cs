@@ -309,19 +309,19 @@ namespace Garranix.Classes
 				service.Status == ServiceControllerStatus.PausePending ||
 				service.Status == ServiceControllerStatus.StopPending)
 			{
-				int num = 0;
+				int nPolls = 0;
 				while (!service.Status.Equals(ServiceControllerStatus.Running) &&
 					   !service.Status.Equals(ServiceControllerStatus.Paused) &&
 					   !service.Status.Equals(ServiceControllerStatus.Stopped))
 				{
 					// The loop allows 601 polls of 500 ms, which is about 5 minutes. The timeout
 					// throws instead of returning false.
-					if (num > 600)
+					if (nPolls > 600)
 					{
 						throw new Exception(string.Format("Timeout (5min) waiting for service to stabilize {0}", service.DisplayName));
 					}
 					Thread.Sleep(500);
-					num++;
+					nPolls++;
 
 					// Refresh is needed; Status is cached and would never change without it.
 					service.Refresh();
@@ -338,15 +338,15 @@ namespace Garranix.Classes
 		private static bool WaitForStatus(ServiceController service, ServiceControllerStatus status)
 		{
 			service.Refresh();
-			int num = 0;
+			int nPolls = 0;
 			while (!service.Status.Equals(status))
 			{
-				if (num > 600)
+				if (nPolls > 600)
 				{
 					throw new Exception(string.Format("Timeout (5min) waiting for service <{0}> status change to <{1}>", service.DisplayName, status));
 				}
 				Thread.Sleep(500);
-				num++;
+				nPolls++;
 
 				service.Refresh();
 			}
@@ -425,9 +425,8 @@ namespace Garranix.Classes
             {
                 using ServiceController sc = new ServiceController(serviceName);
 
-                RegistryKey rLocalMachine = Registry.LocalMachine;
                 // Opened read-only, so reading the start state needs no admin rights.
-                using RegistryKey rServices = rLocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + sc.ServiceName + @"\", false);
+                using RegistryKey rServices = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + sc.ServiceName + @"\", false);
                 
                 if (rServices != null)
                 {
@@ -456,8 +455,7 @@ namespace Garranix.Classes
             {
                 using ServiceController sc = new ServiceController(serviceName);
 
-                RegistryKey rLocalMachine = Registry.LocalMachine;
-                using RegistryKey rServices = rLocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + sc.ServiceName +  @"\", true);
+                using RegistryKey rServices = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Services\\" + sc.ServiceName +  @"\", true);
 
                 if (rServices != null)
                 {

@@ -7,8 +7,7 @@ namespace Garranix.Classes {
 		/// needed repeatedly.
 		/// </summary>
 		public static TerminalServiceSettings Settings() {
-			TerminalServiceSettings result = new TerminalServiceSettings();
-			return result;
+			return new TerminalServiceSettings();
 		}
 	}
 

@@ -66,8 +66,7 @@ namespace Garranix.Classes
         {
             // String.Format runs only when arguments are given, so braces in a plain message are
             // written unchanged.
-            string sTraced =  new TraceLine(logType, (params1.Length==0)?sMessage:String.Format( sMessage, params1 )).ToString();
-            Trace.WriteLine(sTraced);
+            Trace.WriteLine(new TraceLine(logType, (params1.Length==0)?sMessage:String.Format( sMessage, params1 )).ToString());
         }
         public static void WriteLine()
         {
@@ -75,8 +74,7 @@ namespace Garranix.Classes
         }
         public static void WriteLine(string sMessage, params object[] params1)
         {
-            string sTraced = new TraceLine(LogType.Info, (params1.Length == 0) ? sMessage : String.Format(sMessage, params1)).ToString();
-            Trace.WriteLine(sTraced);
+            Trace.WriteLine(new TraceLine(LogType.Info, (params1.Length == 0) ? sMessage : String.Format(sMessage, params1)).ToString());
         }
     }
 }

@@ -38,12 +38,12 @@ namespace Garranix.Classes
                 TheLog.WriteLine("No databases found.");
             }
 
-            foreach (var sql2KDatabase in sql2KDatabases)
+            foreach (var database in sql2KDatabases)
             {
-                TheLog.WriteLine(sql2KDatabase.Name + " database found");
+                TheLog.WriteLine(database.Name + " database found");
 
-                TheLog.WriteLine("OESI Layer compatible: " + sql2KDatabase.CompatibleOESI);
-                TheLog.WriteLine("Last Update script: " + sql2KDatabase.LastUpdateScript);
+                TheLog.WriteLine("OESI Layer compatible: " + database.CompatibleOESI);
+                TheLog.WriteLine("Last Update script: " + database.LastUpdateScript);
 
                 TheLog.WriteLine("---------------------------------------------");
             }
@@ -73,13 +73,13 @@ namespace Garranix.Classes
             var dic = new Dictionary<string, string>();
             foreach (var item in data.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                var s = item.Split('=');
+                var keyValue = item.Split('=');
                 // Pieces without exactly one '=' are dropped, and spaces around keys are kept, so
                 // " data source" would not match a "data source" lookup.
-                if (s.Length == 2)
+                if (keyValue.Length == 2)
                 {
                     // A repeated key makes Dictionary.Add throw ArgumentException.
-                    dic.Add(s[0], s[1]);
+                    dic.Add(keyValue[0], keyValue[1]);
                 }
             }
             return dic;

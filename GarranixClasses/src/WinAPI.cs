@@ -22,7 +22,7 @@ namespace Garranix.Classes {
 
 	}
 
-	internal static class Extentions {
+	internal static class Extensions {
 		/// <summary>
 		/// Build and revision are ignored, so 6.1.7600 matches 6.1.7601.
 		/// </summary>

@@ -205,7 +205,7 @@ namespace Garranix.Classes
         {
             // Cleared if reading Environment.OSVersion throws; every later use of _operatingSystem
             // depends on it being set.
-            var os = true;
+            var osVersionRead = true;
 
             // On Windows 2000, the call to Environment.OSVersion raises an exception, apparently because 
             //  of its implementation of RtlVerifyVersionInfo.
@@ -217,7 +217,7 @@ namespace Garranix.Classes
             }
             catch
             {
-                os = false;
+                osVersionRead = false;
             }
 
             // Starts from a zeroed structure so fields GetVersionEx leaves unset read as 0.
@@ -237,7 +237,7 @@ namespace Garranix.Classes
             // Reads _operatingSystem only when the earlier read succeeded; otherwise, as on Windows
             // 2000, GetSystemInfo is used. The test accepts 5.1 and above, so Windows 2000 (5.0)
             // and NT 4.0 take the GetSystemInfo path.
-            if (os && (_operatingSystem.Version.Major > 5 || (_operatingSystem.Version.Major == 5 && _operatingSystem.Version.Minor >= 1)))
+            if (osVersionRead && (_operatingSystem.Version.Major > 5 || (_operatingSystem.Version.Major == 5 && _operatingSystem.Version.Minor >= 1)))
             {
                 // GetNativeSystemInfo is supported only by versions of Windows starting from Windows XP
                 SafeNativeMethods.GetNativeSystemInfo(ref _sysInfo);
@@ -254,7 +254,7 @@ namespace Garranix.Classes
             // When Environment.OSVersion could not be read, nothing is detected: WindowsVersion
             // and WindowsEdition stay Unknown, WindowsVersionAndSP keeps its default value and
             // ServicePackString stays null.
-            if (os)
+            if (osVersionRead)
             {
                 // Version, edition and service pack are detected together only from a successful
                 // GetVersionEx; the fallback sets version and edition but leaves the service pack
@@ -275,7 +275,7 @@ namespace Garranix.Classes
                 // Runs after either branch, so it combines whichever WindowsVersion was chosen
                 // with the structure's service pack major number; on the fallback branch that
                 // number is 0.
-                WindowsVersionAndSP = CombineWindowsVersionAnsServicePack(WindowsVersion, SPMajorVersion);
+                WindowsVersionAndSP = CombineWindowsVersionAndServicePack(WindowsVersion, SPMajorVersion);
             }
         }
 
@@ -353,13 +353,13 @@ namespace Garranix.Classes
                                     // falls through and leaves the result Unknown.
                                     switch (osVersionInfoEx.wProductType)
                                     {
-                                        case 1:
+                                        case (byte)ProductType.VerNtWorkstation:
                                             {
                                                 // Windows NT 4.0
                                                 currWindowsVersion = WindowsVersion.WindowsNT40;
                                                 break;
                                             }
-                                        case 3:
+                                        case (byte)ProductType.VerNtServer:
                                             {
                                                 // Windows NT 4.0 Server
                                                 currWindowsVersion = WindowsVersion.WindowsNT40Server;
@@ -405,10 +405,10 @@ namespace Garranix.Classes
                                                     currWindowsVersion = WindowsVersion.WindowsXpProfessionalx64;
                                                     break;
                                                 }
-                                                // Metric 89 is nonzero on the R2 release and zero
+                                                // SM_SERVERR2 is nonzero on the R2 release and zero
                                                 // otherwise, which separates Server 2003 from Server
                                                 // 2003 R2.
-                                                currWindowsVersion = SafeNativeMethods.GetSystemMetrics(89) == 0 ?
+                                                currWindowsVersion = SafeNativeMethods.GetSystemMetrics(Constants.SM_SERVERR2) == 0 ?
                                                     WindowsVersion.WindowsServer2003 : WindowsVersion.WindowsServer2003R2;
                                                 break;
                                             }
@@ -516,16 +516,16 @@ namespace Garranix.Classes
         /// Edition rules differ per major version: 4 and 5 decode product type and suite mask bits,
         /// 6 asks GetProductInfo. Other majors return EditionUnknown.
         /// </summary>
-        private static WindowsEdition DetectWindowsEdition(OSVERSIONINFOEX _osVersionInfoEx, OperatingSystem _operatingSystem)
+        private static WindowsEdition DetectWindowsEdition(OSVERSIONINFOEX osVersionInfoEx, OperatingSystem operatingSystem)
         {
             var currWindowsEdition = WindowsEdition.EditionUnknown;
 
-            switch (_operatingSystem.Version.Major)
+            switch (operatingSystem.Version.Major)
             {
                 // Windows NT 4.0
                 case 4:
                     {
-                        switch (_osVersionInfoEx.wProductType)
+                        switch (osVersionInfoEx.wProductType)
                         {
                             case (byte)ProductType.VerNtWorkstation:
                                 {
@@ -537,7 +537,7 @@ namespace Garranix.Classes
                                 {
                                     // Unlike the Home Server test, these checks mask a single bit,
                                     // so other suite flags do not change the result.
-                                    if ((_osVersionInfoEx.wSuiteMask & (uint)SuiteMask.Enterprise) != 0)
+                                    if ((osVersionInfoEx.wSuiteMask & (uint)SuiteMask.Enterprise) != 0)
                                     {
                                         // Windows NT Enterprise Server
                                         currWindowsEdition = WindowsEdition.EnterpriseServer;
@@ -556,12 +556,12 @@ namespace Garranix.Classes
                     }
                 case 5:
                     {
-                        switch (_osVersionInfoEx.wProductType)
+                        switch (osVersionInfoEx.wProductType)
                         {
                             case (byte)ProductType.VerNtWorkstation:
                                 {
                                     // Windows XP
-                                    currWindowsEdition = ((_osVersionInfoEx.wSuiteMask & (ushort)SuiteMask.Personal) != 0) ? WindowsEdition.Personal : WindowsEdition.Professional;
+                                    currWindowsEdition = ((osVersionInfoEx.wSuiteMask & (ushort)SuiteMask.Personal) != 0) ? WindowsEdition.Personal : WindowsEdition.Professional;
                                     break;
                                 }
                             case (byte)ProductType.VerNtServer:
@@ -569,16 +569,16 @@ namespace Garranix.Classes
                                     // Minor 0 is Windows 2000, whose Enterprise bit names Advanced
                                     // Server; later 5.x minors name the same bit Enterprise Server
                                     // and also test the Blade bit for Web edition.
-                                    switch (_operatingSystem.Version.Minor)
+                                    switch (operatingSystem.Version.Minor)
                                     {
                                         // Windows 2000
                                         case 0:
                                             {
-                                                if ((_osVersionInfoEx.wSuiteMask & (uint)SuiteMask.DatacenterEdition) != 0)
+                                                if ((osVersionInfoEx.wSuiteMask & (uint)SuiteMask.DatacenterEdition) != 0)
                                                 {
                                                     currWindowsEdition = WindowsEdition.DatacenterServer;
                                                 }
-                                                else if ((_osVersionInfoEx.wSuiteMask & (uint)SuiteMask.Enterprise) != 0)
+                                                else if ((osVersionInfoEx.wSuiteMask & (uint)SuiteMask.Enterprise) != 0)
                                                 {
                                                     currWindowsEdition = WindowsEdition.AdvancedServer;
                                                 }
@@ -591,15 +591,15 @@ namespace Garranix.Classes
                                             }
                                         default:
                                             {
-                                                if ((_osVersionInfoEx.wSuiteMask & (uint)SuiteMask.DatacenterEdition) != 0)
+                                                if ((osVersionInfoEx.wSuiteMask & (uint)SuiteMask.DatacenterEdition) != 0)
                                                 {
                                                     currWindowsEdition = WindowsEdition.DatacenterServer;
                                                 }
-                                                else if ((_osVersionInfoEx.wSuiteMask & (uint)SuiteMask.Enterprise) != 0)
+                                                else if ((osVersionInfoEx.wSuiteMask & (uint)SuiteMask.Enterprise) != 0)
                                                 {
                                                     currWindowsEdition = WindowsEdition.EnterpriseServer;
                                                 }
-                                                else if ((_osVersionInfoEx.wSuiteMask & (uint)SuiteMask.Blade) != 0)
+                                                else if ((osVersionInfoEx.wSuiteMask & (uint)SuiteMask.Blade) != 0)
                                                 {
                                                     currWindowsEdition = WindowsEdition.WebServer;
                                                 }
@@ -621,8 +621,8 @@ namespace Garranix.Classes
                     {
                         // The return value of GetProductInfo is not checked, so the edition
                         // depends on what the out value holds on failure.
-                        SafeNativeMethods.GetProductInfo(_osVersionInfoEx.dwMajorVersion, _osVersionInfoEx.dwMinorVersion,
-                            _osVersionInfoEx.wServicePackMajor, _osVersionInfoEx.wServicePackMinor, out var productType);
+                        SafeNativeMethods.GetProductInfo(osVersionInfoEx.dwMajorVersion, osVersionInfoEx.dwMinorVersion,
+                            osVersionInfoEx.wServicePackMajor, osVersionInfoEx.wServicePackMinor, out var productType);
                         return productType.ToWindowsEdition();
                     }
             }
@@ -643,24 +643,24 @@ namespace Garranix.Classes
             if (osVersionInfoEx.dwMajorVersion == 4 &&
                 osVersionInfoEx.szCSDVersion.Equals("Service Pack 6"))
             {
-                var dummySubkey =
+                var hotfixKey =
                     Registry.LocalMachine.OpenSubKey(
                         @"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Hotfix\Q246009");
                 // The hotfix key's presence is what selects the SP6a text; without the key the
                 // plain text from the managed API is kept.
-                if (dummySubkey == null)
+                if (hotfixKey == null)
                 {
-                    servicePack = $"{operatingSystem.ServicePack}";
+                    servicePack = operatingSystem.ServicePack;
                 }
                 else
                 {
-                    servicePack = $"Service Pack 6a";
-                    dummySubkey.Close();
+                    servicePack = "Service Pack 6a";
+                    hotfixKey.Close();
                 }
             }
             else
             {
-                servicePack = $"{operatingSystem.ServicePack}";
+                servicePack = operatingSystem.ServicePack;
             }
 
             return servicePack;
@@ -671,7 +671,7 @@ namespace Garranix.Classes
         /// listed here have a value; every other pair, including any version that only has Unknown,
         /// returns Unknown.
         /// </summary>
-        private static WindowsVersionAndServicePack CombineWindowsVersionAnsServicePack(WindowsVersion windowsVersion, int spMajorVersion)
+        private static WindowsVersionAndServicePack CombineWindowsVersionAndServicePack(WindowsVersion windowsVersion, int spMajorVersion)
         {
             var winvasp = WindowsVersionAndServicePack.Unknown;
 

@@ -72,8 +72,7 @@ namespace Garranix.Tools
                 { 
                     // A table with no rows gives null; an unknown database or an error gives an
                     // empty string.
-                    var sScriptName = (string)sqlLastOESI.ExecuteScalar();
-                    return sScriptName;
+                    return (string)sqlLastOESI.ExecuteScalar();
                 }
                 return "";
             }
@@ -90,9 +89,9 @@ namespace Garranix.Tools
             {
                 // The database name is bracket-quoted with ']' doubled, and the script name is
                 // passed as a parameter.
-                var sqlLastOESI = new SqlCommand("USE [" + db.Replace("]", "]]") + "]; select count(ScriptName) FROM OESI_UpdateFilesLog where ScriptName = @script", sqlConn);
-                sqlLastOESI.Parameters.Add(new SqlParameter("@script", script));
-                int iCount = (int)sqlLastOESI.ExecuteScalar();
+                var sqlCountScript = new SqlCommand("USE [" + db.Replace("]", "]]") + "]; select count(ScriptName) FROM OESI_UpdateFilesLog where ScriptName = @script", sqlConn);
+                sqlCountScript.Parameters.Add(new SqlParameter("@script", script));
+                int iCount = (int)sqlCountScript.ExecuteScalar();
                 return iCount > 0;
             }
             catch (Exception ex)
