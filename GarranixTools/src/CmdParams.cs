@@ -23,7 +23,7 @@ namespace Garranix.Tools
             Parameters = new StringDictionary();
             // Splits at a leading "-", "--" or "/" and at "=" or ":". The limit of 3 keeps later
             // colons in the value: "/out:C:\x" gives "", "out" and "C:\x".
-            Regex Spliter = new Regex(@"^-{1,2}|^/|=|:",
+            Regex Splitter = new Regex(@"^-{1,2}|^/|=|:",
                                            RegexOptions.IgnoreCase | RegexOptions.Compiled);
             // Strips one optional quote from each end, so "'abc'" becomes abc.
             Regex Remover = new Regex(@"^['\""]?(.*?)['\""]?$",
@@ -32,7 +32,7 @@ namespace Garranix.Tools
             string sCurrentParameter = null;
             foreach (string Txt in Args)
             {
-                string[] Parts = Spliter.Split(Txt, 3);
+                string[] Parts = Splitter.Split(Txt, 3);
                 switch (Parts.Length)
                 {
                     // Found a value (for the last parameter

@@ -20,7 +20,7 @@ namespace Garranix.Tools
         bool _scanCompleted;
 
         [XmlIgnore]
-        public bool FoundByMsiGuid1 { get; set; }
+        public bool FoundByMsiGuid { get; set; }
 
         [XmlIgnore]
         public bool FoundByMsiProdName { get; set; }
@@ -104,10 +104,10 @@ namespace Garranix.Tools
                 SearchPath = Environment.ExpandEnvironmentVariables(SearchPath);
 
             MsiPackage = Utils.FindPackageByMsiGUID(MsiGUID);
-            FoundByMsiGuid1 = (MsiPackage != null);
+            FoundByMsiGuid = (MsiPackage != null);
 
             // The display name is tried only when no GUID matched.
-            if (!FoundByMsiGuid1)
+            if (!FoundByMsiGuid)
                 MsiPackage = Utils.FindPackageByMsiDisplayName(MsiProdName);
 
             // This tests MsiPackage, which either lookup may have set, so it is also true after a
@@ -121,7 +121,7 @@ namespace Garranix.Tools
             // results.
             InstalledPackageVersion = GetPackageVersion();
 
-            bool bFound = FoundByMsiProdName || FoundByMsiGuid1 || FoundByPath || FoundByReg;
+            bool bFound = FoundByMsiProdName || FoundByMsiGuid || FoundByPath || FoundByReg;
 
             if (!bFound)
             {

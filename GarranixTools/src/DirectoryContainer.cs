@@ -49,9 +49,7 @@ namespace Garranix.Tools
 
             // OpenOrCreate creates a missing file as empty instead of throwing. The caller owns
             // the stream and must dispose it.
-            var fs = new FileStream(path, FileMode.OpenOrCreate, fileAccess);
-
-            return fs;
+            return new FileStream(path, FileMode.OpenOrCreate, fileAccess);
         }
 
         public List<string> GetFiles(string sFilePath, string searchPattern, bool bRecursive)

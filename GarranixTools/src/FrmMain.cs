@@ -271,7 +271,7 @@ namespace Garranix.Tools
         {
             // If the user accepts automatic reboots and authenticates, that answer counts as
             // confirmation, and the start question below is skipped.
-            bool bUserInput = true;
+            bool bAskConfirmation = true;
 
             // Try to increase the Application event log's maximum size.
             Utils.IncreaseEventLogMemory();
@@ -298,7 +298,7 @@ namespace Garranix.Tools
 
                     if (result == DialogResult.Yes)
                     {
-                        bUserInput = false;
+                        bAskConfirmation = false;
                         if (!this.ShowAuthenticationDialog())
                         {
                             // Cancelling authentication aborts before any control is disabled, so
@@ -313,7 +313,7 @@ namespace Garranix.Tools
 
             if (!this._bReturnFromReboot)
             {
-                if (bUserInput)
+                if (bAskConfirmation)
                 {
                     DialogResult dr = LoggedMessagebox.Show(
                         this, 
@@ -479,12 +479,12 @@ namespace Garranix.Tools
         {
             string expectedPassword = Utils.DecryptString(this._thePackages.PasswordCheck.Password, "DECRYPTION-KEY-PLACEHOLDER", langId);
 
-            var pw = new EnterPasswordDialog(expectedPassword);
+            var passwordDialog = new EnterPasswordDialog(expectedPassword);
             // A wrong entry reopens the same dialog. Only a result other than OK leaves the loop,
             // and it returns false.
-            while (pw.ShowDialog() == DialogResult.OK)
+            while (passwordDialog.ShowDialog() == DialogResult.OK)
             {
-                if (pw.Password == expectedPassword)
+                if (passwordDialog.Password == expectedPassword)
                 {
                     return true;
                 }
@@ -510,8 +510,7 @@ namespace Garranix.Tools
                                                     CurrentLanguage.UserName, CurrentLanguage.Password, 
                                                     CurrentLanguage.Ok, CurrentLanguage.Cancel);
 
-                DialogResult result = enterUserPasswordForm.ShowDialog();
-                if (result == DialogResult.Cancel)
+                if (enterUserPasswordForm.ShowDialog() == DialogResult.Cancel)
                 {
                     TheLog.WriteLine(LogType.Warning, "Password dialog cancelled, aborting...");
                     TheLog.WriteLine();
@@ -629,10 +628,9 @@ namespace Garranix.Tools
             {
                 foreach (TorladorPackage package in this._thePackages.Packages)
                 {
-                    List<Language> tooltipList = package.TooltipText;
                     // Uses the first tooltip whose id matches. Packages with no match keep their
                     // current tooltip.
-                    Language tooltip = tooltipList.FirstOrDefault(tooltipText => tooltipText.Id == language.Id);
+                    Language tooltip = package.TooltipText.FirstOrDefault(tooltipText => tooltipText.Id == language.Id);
                     if (tooltip != null)
                     {
                         if (package.TheCheckBox != null)
@@ -723,8 +721,8 @@ namespace Garranix.Tools
         {
             TheLog.WriteLine("Initiating wait period for system to come up...");
             this._dtWait4System = DateTime.Now;
-            // 90000 ms gives a 90-second wait after a reboot before the user can continue.
-            this._dtWait4System = this._dtWait4System.AddMilliseconds(90000d);
+            // Program.Wait4System gives a 90-second wait after a reboot before the user can continue.
+            this._dtWait4System = this._dtWait4System.AddMilliseconds(Program.Wait4System);
 
             // The Tick handler is attached here, not in InitializeComponent. A second call would
             // attach it twice, so this must run once per form. A 300 ms interval keeps the seconds
@@ -798,19 +796,19 @@ namespace Garranix.Tools
             }
             else
             {
-                Utils.RemoveRunOnceKey(Program.Runoncekey);
+                Utils.RemoveRunOnceKey(Program.RunOnceValueName);
             }
 
             // LogonState is 0 when SetRunAtStartup turned autologon on, 1 when autologon was
             // already on, and -1 when nothing is recorded. It is reset before acting so that only
             // the first call undoes anything.
-            bool bIsAutoLogonAlreadyEnabled = AutoLogon.Enabled;
+            bool bIsAutoLogonEnabled = AutoLogon.Enabled;
             int logonstate = TORLADORSettings.LogonState;
 
             TORLADORSettings.LogonState = -1;
             if (logonstate == 0)
             {
-                if (bIsAutoLogonAlreadyEnabled)
+                if (bIsAutoLogonEnabled)
                 {
                     // restore the state from before installing.
                     TheLog.WriteLine("Installation enabled autologon, restoring it to it's original state.");
@@ -852,18 +850,18 @@ namespace Garranix.Tools
 
             // The startup entry points at this deployed copy. That is why a resumed start is
             // expected to run from Program.TORLADORContainerDir.
-            string remote = Utils.DeploySoftwareUpdaterToTORLADORContainerDir();
-            TheLog.WriteLine("Deploying to '{0}'", remote);
+            string deployedExecutable = Utils.DeploySoftwareUpdaterToTORLADORContainerDir();
+            TheLog.WriteLine("Deploying to '{0}'", deployedExecutable);
 
             if (Environment.OSVersion.Version.Major >= 6)
             {
                 TheLog.WriteLine("Create startup task for taskscheduler...");
-                TaskScheduler.CreateAdminLogonTask("WelveNex", remote);
+                TaskScheduler.CreateAdminLogonTask("WelveNex", deployedExecutable);
             }
             else
             {
                 TheLog.WriteLine("Create runonce key in registry...");
-                Utils.AddRunOnceKey(Program.Runoncekey, remote);
+                Utils.AddRunOnceKey(Program.RunOnceValueName, deployedExecutable);
             }
 
             // Set last, after the startup task or RunOnce key exists, so the flag is only true
@@ -917,7 +915,7 @@ namespace Garranix.Tools
 
                 if (this._thePackages.Configuration.CleanUpAfterInstall)
                 {
-                    this.CleanUpTemporyDirectory();
+                    this.CleanUpTemporaryDirectory();
                 }
 
                 Utils.CreateSummaryFile(this._thePackages);
@@ -931,13 +929,13 @@ namespace Garranix.Tools
         /// Deletes only subdirectories, so files directly in the container directory remain. A
         /// failure on one folder is logged and the rest are still tried.
         /// </summary>
-        private void CleanUpTemporyDirectory()
+        private void CleanUpTemporaryDirectory()
         {
-            string currentDirectory = Program.TORLADORContainerDir;
+            string containerDirectory = Program.TORLADORContainerDir;
             
-            TheLog.WriteLine("Cleaning up " + currentDirectory);
+            TheLog.WriteLine("Cleaning up " + containerDirectory);
 
-            var directoryInfo = new DirectoryInfo(currentDirectory);
+            var directoryInfo = new DirectoryInfo(containerDirectory);
 
             foreach (DirectoryInfo subDirectoryInfo in directoryInfo.GetDirectories())
             {
@@ -953,7 +951,7 @@ namespace Garranix.Tools
             }
         }
 
-        private void BtnCancelClick(object sender, EventArgs e)
+        private void BtnCloseClick(object sender, EventArgs e)
         {
             // btnClose doubles as the Cancel button for the reboot countdown, and its current text
             // decides which role applies. With no CurrentLanguage the click always closes the
@@ -1145,9 +1143,9 @@ namespace Garranix.Tools
             this.cbxLanguage.SelectedItem = this.CurrentLanguage;
         }
 
-        public void SetLoadingMessage(string sInstallMessage)
+        public void SetLoadingMessage(string sMessage)
         {
-            this.lblMessage.Text = sInstallMessage;
+            this.lblMessage.Text = sMessage;
         }
 
         /// <summary>
@@ -1202,7 +1200,7 @@ namespace Garranix.Tools
             this.btnClose.TabIndex = 9;
             this.btnClose.Text = "&Afsluiten";
             this.btnClose.UseVisualStyleBackColor = false;
-            this.btnClose.Click += this.BtnCancelClick;
+            this.btnClose.Click += this.BtnCloseClick;
 
             // pbLogo
             this.pbLogo.BackColor = Color.Transparent;

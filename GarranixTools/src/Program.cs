@@ -21,14 +21,14 @@ namespace Garranix.Tools
         public static TalbeVia TalbeVia;
         public static string AppName;
         public static string TORLADORContainerDir;
-        public static string Runoncekey;
+        public static string RunOnceValueName;
         public static IFileContainer FileContainer;
 
         [STAThread]
         static void Main(string[] args)
         {
             AppName = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
-            Runoncekey = "!" + AppName;
+            RunOnceValueName = "!" + AppName;
             // Derived from the executable name, e.g. Setup.exe gives C:\LORROLIO\TORLADOR\Setup\.
             TORLADORContainerDir = "C:\\LORROLIO\\TORLADOR\\" + Path.GetFileNameWithoutExtension(Application.ExecutablePath) + "\\";
 

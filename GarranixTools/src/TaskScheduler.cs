@@ -47,7 +47,7 @@ namespace Garranix.Tools
 			if (sReturn == null) return false;
 
 			// SUCCESS: The scheduled task "SoftwareUpdaterShellstart" has successfully been created.
-			return sReturn.StartsWith("SUCCESS:") ? true : false;
+			return sReturn.StartsWith("SUCCESS:");
 		}
 
 		/// <summary>Deletes a scheduled task from current user space.</summary>

@@ -20,7 +20,7 @@ namespace Garranix.Tools
 		public TorladorPackage ( TorladorPackages packages )
 		{
 			_packages = packages;
-			_rsdsiThisSystem = new WindowsVersionDetection ();
+			_windowsVersion = new WindowsVersionDetection ();
 
 			TheCheckBox = new AdvCheckBox ();
 			TheCheckBox.Tag = this;
@@ -41,7 +41,7 @@ namespace Garranix.Tools
 
 		private static AutoResetEvent		_autoEventCpy = new AutoResetEvent ( false );
 
-		private WindowsVersionDetection		_rsdsiThisSystem;
+		private WindowsVersionDetection		_windowsVersion;
 
 		private TorladorPackages					_packages;
 		private XmlPackage					_base;
@@ -111,10 +111,10 @@ namespace Garranix.Tools
 			// = Package status
 			// ===================================
 			//
-			var cpyPackage = (ProcessAction. HasFlag (ProcessAction.Copy)) && PackagePresentOnLocation ( CopyTarget, StartupExeName );
-			var srcPackage = PackagePresentOnLocation (ConfigSourcePath, StartupExeName);
+			var foundInCopyTarget = (ProcessAction. HasFlag (ProcessAction.Copy)) && PackagePresentOnLocation ( CopyTarget, StartupExeName );
+			var foundInSource = PackagePresentOnLocation (ConfigSourcePath, StartupExeName);
 
-			FoundSource = cpyPackage || srcPackage;
+			FoundSource = foundInCopyTarget || foundInSource;
 
 			TheLog.WriteLine ( "	Checking Package Conditions" );
 
@@ -228,8 +228,7 @@ namespace Garranix.Tools
 					{
 						InstallationMessages.Add ( frmParent.CurrentLanguage.NotEnoughDiskSpaceMessage ?? "Not enough disk space available.\r\n" );
 
-						string msg = string.Format( "<{0}>: Not enough disk space available", Name);
-						TheLog.WriteLine (msg );
+						TheLog.WriteLine ( "<{0}>: Not enough disk space available", Name );
 						
 						// Remove start flag remove exitcode, check package configuration!
 						PackageStatus &= ~PackageStatus.Start;
@@ -252,7 +251,6 @@ namespace Garranix.Tools
 						PackageStatus &= ~PackageStatus.Start;
 						PackageStatus |= PackageStatus.Success;
 						
-						PackageStatus = PackageStatus;
 						TheCheckBox.Status = PackageStatus;
 						return;
 					}
@@ -272,12 +270,12 @@ namespace Garranix.Tools
 				string prgName = Path.Combine ( ConfigSourcePath, StartupExeName );
 
 
-				string params1 = StartupExeParams;
+				string cmdLine = StartupExeParams;
 				TheLog.WriteLine ( "   Program          : <{0}>", prgName );
-				TheLog.WriteLine ( "   CmdLine          : <{0}>", params1 );
+				TheLog.WriteLine ( "   CmdLine          : <{0}>", cmdLine );
 				// The command line is logged before it is decrypted, so the log holds only the
 				// stored form of the parameters.
-				params1 = Utils.DecryptString ( StartupExeParams, "TEXT_PASSWORD_PLACEHOLDER", frmParent.CurrentLanguage.Id );
+				cmdLine = Utils.DecryptString ( StartupExeParams, "TEXT_PASSWORD_PLACEHOLDER", frmParent.CurrentLanguage.Id );
 
 
 #region Assign install text
@@ -289,7 +287,7 @@ namespace Garranix.Tools
 				var installMessage = txt.FirstOrDefault() != null && txt.FirstOrDefault ().Text != null ? txt.FirstOrDefault ().Text : "Waiting for process to finish. Please wait...";
 #endregion
 
-				ExitCode = RunProcess ( prgName, params1, installMessage, frmParent );
+				ExitCode = RunProcess ( prgName, cmdLine, installMessage, frmParent );
 				// Clears Start, Reboot and Failed, then rebuilds the status from the exit-code
 				// table, so the flags left after the run come only from the matching entries.
 				PackageStatus = CheckExitCode ( PackageStatus, ExitCode, out var exitMessage );
@@ -372,9 +370,7 @@ var res = warnings.Split (new[] {"\r\n", "\n" }, StringSplitOptions.None);
 			     cond.HasFlag ( Tools.Condition.FoundOnSystemByReg ) ||
 			     cond.HasFlag ( Tools.Condition.FoundOnSystemByPath ) )
 			{
-				string detName = action.Param;
-
-				DetectSoftware detect = _packages.GetSoftwareDetector ( detName );
+				DetectSoftware detect = _packages.GetSoftwareDetector ( action.Param );
 				if ( detect == null )
 				{
 					TheLog.WriteLine ( "Software detection routine not found: {0}", action.Param );
@@ -384,10 +380,10 @@ var res = warnings.Split (new[] {"\r\n", "\n" }, StringSplitOptions.None);
 					// FoundOnSystem accepts any detection method. The ByX flags each test a single
 					// method.
 					if ( cond.HasFlag ( Tools.Condition.FoundOnSystem ) )
-					{ state = state || ( detect.FoundByMsiProdName || detect.FoundByMsiGuid1 || detect.FoundByPath || detect.FoundByReg ); }
+					{ state = state || ( detect.FoundByMsiProdName || detect.FoundByMsiGuid || detect.FoundByPath || detect.FoundByReg ); }
 
 					if ( cond.HasFlag ( Tools.Condition.FoundOnSystemByGUID ) )
-					{ state |= detect.FoundByMsiGuid1; }
+					{ state |= detect.FoundByMsiGuid; }
 
 					if ( cond.HasFlag ( Tools.Condition.FoundOnSystemByProdName ) )
 					{ state |= detect.FoundByMsiProdName; }
@@ -411,9 +407,7 @@ var res = warnings.Split (new[] {"\r\n", "\n" }, StringSplitOptions.None);
 			     cond.HasFlag ( Tools.Condition.VersionIsNewer ) ||
 			     cond.HasFlag ( Tools.Condition.VersionMatch ) )
 			{
-				string detName = action.Param;
-
-				DetectSoftware detect = _packages.GetSoftwareDetector ( detName );
+				DetectSoftware detect = _packages.GetSoftwareDetector ( action.Param );
 				if ( detect == null )
 				{
 					TheLog.WriteLine ( "Software detection routine not found: {0}", action.Param );
@@ -592,8 +586,7 @@ var res = warnings.Split (new[] {"\r\n", "\n" }, StringSplitOptions.None);
 
 			string zipPath = idx < 0 ? ConfigSourcePath : ConfigSourcePath.Substring ( 0, idx );
 
-			string path = Path.Combine ( Program.TORLADORContainerDir, zipPath );
-			ConfigSourcePath = path;
+			ConfigSourcePath = Path.Combine ( Program.TORLADORContainerDir, zipPath );
 		}
 
 
@@ -780,8 +773,7 @@ var res = warnings.Split (new[] {"\r\n", "\n" }, StringSplitOptions.None);
 				default : { } break;
 				}
 				
-				string sMsg = string.Format ( depMsg, package.Name );
-				InstallationMessages.Add ( sMsg );
+				InstallationMessages.Add ( string.Format ( depMsg, package.Name ) );
 			}
 		}
 

@@ -309,7 +309,7 @@ namespace Garranix.Tools
         {
             bRestartRequested = false;
 
-            Lang currentLang = Text.FirstOrDefault(line => line.Id == this.MainForm.CurrentLanguage.Id);
+            Lang currentLang = Text.FirstOrDefault(lang => lang.Id == this.MainForm.CurrentLanguage.Id);
 
             bool bWindowsInstaller = !_bInstallWindowsInstaller45 || InstallWindowsInstaller45(currentLang, ref bRestartRequested);
             // Runs before the Visual C++ installs so later steps use the updated Windows
@@ -507,7 +507,7 @@ namespace Garranix.Tools
             Application.DoEvents();
             // The installer is extracted to the fixed temp folder before it runs. The relative
             // executable name is then resolved against that folder.
-            Utils.CleanupAndExtractFromContainer(sPath, @"C:\LORROLIO\TORLADOR\Temp\");
+            Utils.CleanupAndExtractFromContainer(sPath, Program.TORLADORTempDir);
             TheLog.WriteLine("\twait 3 secs for virusscanner");
             // The 3 second pause gives a virus scanner time to release the newly extracted files
             // before the installer starts.
@@ -521,9 +521,9 @@ namespace Garranix.Tools
             }
             else
             {
-                sExec = System.IO.Path.Combine(@"C:\LORROLIO\TORLADOR\Temp\", sExecutable);
+                sExec = System.IO.Path.Combine(Program.TORLADORTempDir, sExecutable);
             }
-            Utils.SetWorkingFolder(@"C:\LORROLIO\TORLADOR\Temp\");
+            Utils.SetWorkingFolder(Program.TORLADORTempDir);
             Application.DoEvents();
             
             TorladorProcess runProc = new TorladorProcess(sExec, sParam, true, sInstallMessage, this.MainForm);
@@ -708,22 +708,22 @@ namespace Garranix.Tools
             string strMessage;
             if (this.Packages.Count <= 0)
             {
-                strMessage = string.Format("Er zijn geen packages gedefinieerd.");
+                strMessage = "Er zijn geen packages gedefinieerd.";
                 TheLog.WriteLine(strMessage);
                 LoggedMessagebox.Show(this.MainForm, strMessage);
                 Environment.Exit(-5);
             }
 
-            int CONST_X_PADDING = 215;
+            int nCheckBoxWidth = 215;
             int nCols = 1;
 
             //Bepaal maximale X en  aantal kolommen
             int nMaxY = this.MainForm.grpbxPackages.DisplayRectangle.Height / 24;
-            int nMaxX = this.MainForm.grpbxPackages.DisplayRectangle.Width / (CONST_X_PADDING + 15);
-            // Capacity is a grid: rows of 24 px times columns of CONST_X_PADDING+15 px. Example: a
+            int nMaxX = this.MainForm.grpbxPackages.DisplayRectangle.Width / (nCheckBoxWidth + 15);
+            // Capacity is a grid: rows of 24 px times columns of nCheckBoxWidth+15 px. Example: a
             // 470x240 client area gives 10 rows and 2 columns, so 20 packages fit.
             int nMaxPackages = nMaxX * nMaxY;
-            int nWidth = (this.MainForm.grpbxPackages.DisplayRectangle.Width - (nMaxX * (CONST_X_PADDING + 15))) / nMaxX;
+            int nWidth = (this.MainForm.grpbxPackages.DisplayRectangle.Width - (nMaxX * (nCheckBoxWidth + 15))) / nMaxX;
             if (this.Packages.Count > nMaxY)
             {
                 //meer dan 1 kolom
@@ -733,10 +733,10 @@ namespace Garranix.Tools
             else
             {
                 //1 kolom
-                nWidth = this.MainForm.grpbxPackages.DisplayRectangle.Width / 2 - CONST_X_PADDING / 2 - 15;
+                nWidth = this.MainForm.grpbxPackages.DisplayRectangle.Width / 2 - nCheckBoxWidth / 2 - 15;
                 // With a single column, the checkbox width is set to fill the group box to the
                 // right of the left margin.
-                CONST_X_PADDING = this.MainForm.grpbxPackages.DisplayRectangle.Width - nWidth - 15;
+                nCheckBoxWidth = this.MainForm.grpbxPackages.DisplayRectangle.Width - nWidth - 15;
             }
             int nTop = 16;
             int nPackage = 1;
@@ -758,14 +758,14 @@ namespace Garranix.Tools
                     // Moves the X offset right when a column fills up: one margin and one checkbox
                     // width per column. Note that nWidth is reused here as the X position of the
                     // column.
-                    nWidth = (nCols * nLeft) + (nCols - 1) * CONST_X_PADDING;
+                    nWidth = (nCols * nLeft) + (nCols - 1) * nCheckBoxWidth;
                     nTop = 16;
                 }
                 var point = new System.Drawing.Point(nWidth, nTop);
 
                 p.TheCheckBox.Name = @"cbxPackage" + nPackage;
                 p.TheCheckBox.Location = point;
-                p.TheCheckBox.Size = new System.Drawing.Size(CONST_X_PADDING, 24);
+                p.TheCheckBox.Size = new System.Drawing.Size(nCheckBoxWidth, 24);
                 p.TheCheckBox.Text = string.IsNullOrEmpty(p.Name) ? "No Package Name Defined" : p.Name.Replace("  ", " ");
                 p.TheCheckBox.Enabled = !p.PackageStatus.HasFlag(PackageStatus.Disabled);
                 foreach (Language info in p.TooltipText)
@@ -781,8 +781,8 @@ namespace Garranix.Tools
                 {
                     TheLog.WriteLine("Skipping item <{0}>, already processed", p.Name);
                 }
-                p.TheCheckBox.Click += aCheckBox_OnClick;
-                p.TheCheckBox.ClickWhileDisabled += aCheckBox_OnClick;
+                p.TheCheckBox.Click += PackageCheckBox_OnClick;
+                p.TheCheckBox.ClickWhileDisabled += PackageCheckBox_OnClick;
 
                 if (!p.PackageStatus.HasFlag(PackageStatus.Hide))
                 {
@@ -864,7 +864,7 @@ namespace Garranix.Tools
                 //Update package dependencies state
                 if (p.PackageStatus.HasFlag(PackageStatus.Failed) && !p.PackageStatus.HasFlag(PackageStatus.Reboot))
                 {
-                    InformDependendPackagesOfFailure(p);
+                    InformDependentPackagesOfFailure(p);
                 }
 
                 if (p.PackageStatus.HasFlag(PackageStatus.Reboot))
@@ -898,7 +898,7 @@ namespace Garranix.Tools
                 //Done.
                 ProcessedAllPackages = true;
                 TheLog.WriteLine("   Cleaning up temporary files...");
-                Utils.EmptyDirectory(@"C:\LORROLIO\TORLADOR\Temp\");
+                Utils.EmptyDirectory(Program.TORLADORTempDir);
 
                 TheLog.WriteLine(string.Empty);
                 TheLog.WriteLine("Finished processing packages.");
@@ -912,7 +912,7 @@ namespace Garranix.Tools
             }
         }
 
-        private void InformDependendPackagesOfFailure(TorladorPackage packParent)
+        private void InformDependentPackagesOfFailure(TorladorPackage packParent)
         {
             if (this.Packages.Count > 1)
                 foreach (TorladorPackage pack in Packages)
@@ -931,7 +931,7 @@ namespace Garranix.Tools
                 }
         }
 
-        private void InformDependendPackagesOfUncheckingParent(TorladorPackage packParent)
+        private void InformDependentPackagesOfUncheckingParent(TorladorPackage packParent)
         {
             if (this.Packages.Count > 1)
                 foreach (TorladorPackage pack in Packages)
@@ -950,7 +950,7 @@ namespace Garranix.Tools
                 }
         }
 
-        private void InformDependendPackagesOfCheckingParent(XmlPackage packParent)
+        private void InformDependentPackagesOfCheckingParent(XmlPackage packParent)
         {
             if (this.Packages.Count > 1)
                 foreach (TorladorPackage pack in Packages)
@@ -981,17 +981,17 @@ namespace Garranix.Tools
                     && pack != member &&
                     pack.MemberChecked(member))
                 {
-                    InformDependendPackagesOfUncheckingParent(pack);
+                    InformDependentPackagesOfUncheckingParent(pack);
                 }
             }
         }
 
-        private void aCheckBox_OnClick(object sender, EventArgs e)
+        private void PackageCheckBox_OnClick(object sender, EventArgs e)
         {
             AdvCheckBox ctrl = (AdvCheckBox)sender;
             TorladorPackage p = (TorladorPackage)ctrl.Tag;
             //Don't accept user input if the package is already finished
-            if (!ctrl.Status.HasFlag(PackageStatus.Start) && ctrl.Status > 0)
+            if (!ctrl.Status.HasFlag(PackageStatus.Start) && ctrl.Status > PackageStatus.None)
             {
                 ShowInstallationMessages(p);
                 return;
@@ -1006,13 +1006,13 @@ namespace Garranix.Tools
                 TheLog.WriteLine("The state of package <{0}> changed by the user, the state is now <{1}>", p.Name, ctrl.Status.ToString());
                 if (bWasChecked && !bCheck)
                 {
-                    InformDependendPackagesOfUncheckingParent(p);
+                    InformDependentPackagesOfUncheckingParent(p);
                     //Uncheck dependend packages
                 }
                 if (!bWasChecked && bCheck)
                 {
                     InformGroupedPackagesOfCheckingMember(p);
-                    InformDependendPackagesOfCheckingParent(p);
+                    InformDependentPackagesOfCheckingParent(p);
                 }
                 p.PackageStatus = ctrl.Status;
             }

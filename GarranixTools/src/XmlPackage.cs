@@ -88,7 +88,6 @@ namespace Garranix.Tools
         public XmlPackage()
         {
             TooltipText = new List<Language>();
-            TooltipText = new List<Language>();
             InstallText = new List<Language>();
             DependendPackages = new List<String>();
             ExitCodes = new List<ExitCode>(); 

@@ -21,7 +21,7 @@ public enum ResourceType
 	Reserved = 8,
 }
 
-public enum ResourceDisplaytype
+public enum ResourceDisplayType
 {
 	Generic = 0x0,
 	Domain = 0x01,
