@@ -8,7 +8,7 @@ using Xunit;
 namespace Garranix.Classes.Tests
 {
     /// <summary>
-    /// L9: TheLog writes through Trace to the TalbeVia file log.
+    /// TheLog writes through Trace to the TalbeVia file log.
     /// </summary>
     public class LogTests
     {

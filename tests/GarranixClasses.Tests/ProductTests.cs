@@ -6,7 +6,7 @@ using Xunit;
 namespace Garranix.Classes.Tests
 {
     /// <summary>
-    /// L5 without a database. The products read Windows paths such as c:\inetpub\...; without
+    /// The products without a database. The products read Windows paths such as c:\inetpub\...; without
     /// MONO_IOMAP Mono takes such a path as one file name in the working folder, so each test
     /// works in a scratch folder that holds the product's file under that name.
     /// </summary>

@@ -5,8 +5,8 @@ using Xunit;
 namespace Garranix.Classes.Tests
 {
     /// <summary>
-    /// L2, L3 and L4's instance list, through Mono's registry. Every key a test adds is removed
-    /// again, since HKLM outlives the run.
+    /// Prerequisite detection, registry access, autologon and the SQL Server instance list, through
+    /// Mono's registry. Every key a test adds is removed again, since HKLM outlives the run.
     /// </summary>
     public class RegistryTests : IDisposable
     {

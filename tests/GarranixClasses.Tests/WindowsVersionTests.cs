@@ -5,7 +5,8 @@ using Xunit;
 namespace Garranix.Classes.Tests
 {
     /// <summary>
-    /// L1 through the Windows API stand-in, whose answers come from GARRANIX_ environment variables.
+    /// Windows version detection through the Windows API stand-in, whose answers come from
+    /// GARRANIX_ environment variables.
     /// </summary>
     public class WindowsVersionTests : IDisposable
     {

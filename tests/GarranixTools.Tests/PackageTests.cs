@@ -5,7 +5,7 @@ using Xunit;
 namespace Garranix.Tools.Tests
 {
     /// <summary>
-    /// J3 (detection and the package actions) and J6 (choosing packages) on the example container.
+    /// Detection, the package actions and choosing packages on the example container.
     /// </summary>
     public class PackageTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace Garranix.Tools.Tests
 {
     /// <summary>
-    /// J8's resume, which under Mono cannot start from C:\LORROLIO\TORLADOR\&lt;AppName&gt;\: the
+    /// The resume after a reboot, which under Mono cannot start from C:\LORROLIO\TORLADOR\&lt;AppName&gt;\: the
     /// package states and warnings that SetRunAtStartup stores come back in the resumed run.
     /// </summary>
     public class ResumeTests

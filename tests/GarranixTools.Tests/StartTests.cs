@@ -12,7 +12,7 @@ using Xunit;
 namespace Garranix.Tools.Tests
 {
     /// <summary>
-    /// J1, J2, J4, J5, J9, J10 and J11: the program started with stubs/start and used by hand.
+    /// The program started with stubs/start and used by hand.
     /// Exit codes are a byte on Linux: -3 reads 253.
     /// </summary>
     public class StartTests

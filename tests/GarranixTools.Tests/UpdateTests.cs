@@ -8,7 +8,7 @@ using Xunit;
 namespace Garranix.Tools.Tests
 {
     /// <summary>
-    /// J7, J8 and J12: the update run from the Start button, with its reboots, on the example
+    /// The update run from the Start button, with its reboots, on the example
     /// container. The reboot itself is the Windows API stand-in's record of ExitWindowsEx.
     /// </summary>
     public class UpdateTests
